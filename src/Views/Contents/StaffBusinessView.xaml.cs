@@ -419,10 +419,10 @@ namespace telvolia.Views.Contents
                 // not shown.
                 var res = await NotepadSrv.GetNotepadListAsync(
                     keyword: keyword,
-                    filterMode: filterMode,
-                    tagNo: _selectedMemoTagNo,
-                    ListType: _memoListType,
-                    page: 1,
+                    filterType: filterMode,
+                    notepadTagNo: _selectedMemoTagNo,
+                    listType: _memoListType,
+                    pageIndex: 1,
                     pageSize: 100
                 );
 
@@ -579,27 +579,27 @@ namespace telvolia.Views.Contents
 
                 if (_editingMemo == null)
                 {
-                    // New memos are always created with listType 0 and opType 0.
+                    // New memos are always created with isShared 0 and isEdited 0.
                     await NotepadSrv.NotepadAdd(
                         title: title,
                         contentText: content,
                         isPinned: isPinned,
-                        listType: 0,
-                        opType: 0,
-                        tagNos: tagNos
+                        isShared: 0,
+                        isEdited: 0,
+                        notepadTagNos: tagNos
                     );
                 }
                 else
                 {
-                    // Edits pass null for opType and listType, and always send the full tag list.
+                    // Edits pass null for isEdited and isShared, and always send the full tag list.
                     await NotepadSrv.NotepadUpdate(
-                        notepadNo: _editingMemo.NotepadNo,
+                        no: _editingMemo.NotepadNo,
                         title: title,
                         contentText: content,
                         isPinned: isPinned,
-                        opType: null,
-                        listType: null,
-                        tagNos: tagNos
+                        isEdited: null,
+                        isShared: null,
+                        notepadTagNos: tagNos
                     );
                 }
 
@@ -895,13 +895,13 @@ namespace telvolia.Views.Contents
                 var tagNos = item.Tags?.Select(x => x.NotepadTagNo).ToList() ?? new List<long>();
 
                 await NotepadSrv.NotepadUpdate(
-                    notepadNo: item.NotepadNo,
+                    no: item.NotepadNo,
                     title: item.Title,
                     contentText: item.ContentText,
                     isPinned: newStar,
-                    opType: null,
-                    listType: null,
-                    tagNos: tagNos
+                    isEdited: null,
+                    isShared: null,
+                    notepadTagNos: tagNos
                 );
 
                 await SearchNotepadAsync();
@@ -984,9 +984,9 @@ namespace telvolia.Views.Contents
                     title: title,
                     contentText: content,
                     isPinned: isPinned,
-                    listType: 0,
-                    opType: 0,
-                    tagNos: tagNos
+                    isShared: 0,
+                    isEdited: 0,
+                    notepadTagNos: tagNos
                 );
 
                 await SearchNotepadTagAsync();

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace telvolia
+{
+    public partial class App : Application
+    {
+    }
+}

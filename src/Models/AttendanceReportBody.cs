@@ -1,0 +1,6 @@
+namespace telvolia.Models
+{
+    public class AttendanceReportBody
+    {
+    }
+}

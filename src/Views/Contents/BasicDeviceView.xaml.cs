@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace telvolia.Views.Contents
+{
+    public partial class BasicDeviceView : UserControl
+    {
+        public BasicDeviceView()
+        {
+            InitializeComponent();
+        }
+    }
+}
