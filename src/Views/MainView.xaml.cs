@@ -70,6 +70,7 @@ namespace telvolia.Views
             try
             {
                 await WalletSrv.GetBalanceAsync();
+                TxtBalance.Text = $"余额：{Settings.Default.Balance:0.00}";
             }
             catch
             {
