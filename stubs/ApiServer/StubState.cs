@@ -42,6 +42,29 @@ public partial class Account
     public Account Owner => Enterprise ?? this;
 }
 
+/// <summary>A cloud machine of an enterprise (or of a basic/flagship account).</summary>
+public partial class Machine
+{
+    public string MachineId { get; set; }
+    public string MachineName { get; set; }
+    public string MachineIp { get; set; }
+    public Account Owner { get; set; }
+    public MachineStatus Status { get; set; } = MachineStatus.Running;
+    public long ExpireTime { get; set; }
+    /// <summary>The staff members (MemberNo) the machine is assigned to.</summary>
+    public List<long> EmployeeNos { get; set; } = new();
+    public List<long> TagNos { get; set; } = new();
+}
+
+/// <summary>A machine tag of an account (TagSrv).</summary>
+public class Tag
+{
+    public long TagNo { get; set; }
+    public Account Owner { get; set; }
+    public string TagName { get; set; }
+    public string Color { get; set; }
+}
+
 public class NotificationEntry
 {
     public long NotificationNo { get; set; }
@@ -74,6 +97,8 @@ public partial class StubState
     public Dictionary<string, Account> Sessions { get; } = new();
     public List<ActionLogEntry> ActionLogs { get; } = new();
     public List<NotificationEntry> Notifications { get; } = new();
+    public List<Machine> Machines { get; } = new();
+    public List<Tag> Tags { get; } = new();
 
     public StubState()
     {
