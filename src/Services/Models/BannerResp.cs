@@ -4,7 +4,6 @@ namespace telvolia.Services.Models
 {
     public class BannerJsonListResp
     {
-        public int Total { get; set; }
         public List<BannerJsonInfo> Datas { get; set; } = new List<BannerJsonInfo>();
     }
 
@@ -12,6 +11,9 @@ namespace telvolia.Services.Models
     {
         public long BannerJsonNo { get; set; }
         public string Title { get; set; } = string.Empty;
+        /// <summary>
+        /// The banner's ads: an AdsListResp serialized with Newtonsoft.
+        /// </summary>
         public string JsonContent { get; set; } = string.Empty;
     }
 }

@@ -1,11 +1,7 @@
-using System.ComponentModel;
-
 namespace telvolia.Services.Models
 {
     public class DomainListReq : BasePageReq
     {
-        [DefaultValue("")]
-        public string Keyword { get; set; } = string.Empty;
     }
 
     public class DomainAddReq : BaseReq

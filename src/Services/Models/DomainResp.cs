@@ -13,6 +13,5 @@ namespace telvolia.Services.Models
         public long DomainNo { get; set; }
         public string DomainName { get; set; } = string.Empty;
         public string Remark { get; set; } = string.Empty;
-        public long CreateTime { get; set; }            // Unix 毫秒
     }
 }
