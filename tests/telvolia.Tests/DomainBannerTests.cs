@@ -1,0 +1,122 @@
+using ApiServer;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using telvolia.Services;
+using telvolia.Services.Models;
+using Xunit;
+
+namespace telvolia.Tests
+{
+    public class DomainBannerTests
+    {
+        private static async Task<Account> NewEnterpriseAsync()
+        {
+            var enterprise = await Stub.NewAccountAsync(2);
+            lock (Stub.State)
+                enterprise.DomainEnabled = enterprise.BannerEnabled = true;
+            return enterprise;
+        }
+
+        private static Account NewStaff(Account enterprise, bool domainEnabled)
+        {
+            lock (Stub.State)
+            {
+                var staff = Stub.State.AddAccount("s" + Guid.NewGuid().ToString("N").Substring(0, 10), "pass123", 2, 4);
+                staff.Enterprise = enterprise;
+                staff.DomainEnabled = domainEnabled;
+                return staff;
+            }
+        }
+
+        private static async Task<List<DomainInfo>> ListDomainsAsync() =>
+            (await DomainSrv.DomainListAsync(new DomainListReq { PageIndex = 1, PageSize = 10 })).Datas;
+
+        private static async Task<int> StatusOf(Func<Task> call) =>
+            (await Assert.ThrowsAsync<ApiException>(call)).StatusCode;
+
+        [Fact]
+        public async Task DomainAddedIsListedToStaffThenEditedAndDeleted()
+        {
+            var enterprise = await NewEnterpriseAsync();
+            var staff = NewStaff(enterprise, true);
+            var staffOff = NewStaff(enterprise, false);
+            await DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = " a.example.com ", Remark = "甲" });
+
+            await Stub.LoginAsync(staff.Username, "pass123");
+            var listed = Assert.Single(await ListDomainsAsync());
+            Assert.Equal("a.example.com", listed.DomainName);
+            Assert.Equal("甲", listed.Remark);
+            Assert.Equal(403, await StatusOf(() => DomainSrv.DomainDeleteAsync(new DomainDeleteReq { DomainNo = listed.DomainNo })));
+            await Stub.LoginAsync(staffOff.Username, "pass123");
+            Assert.Equal(403, await StatusOf(ListDomainsAsync));
+
+            await Stub.LoginAsync(enterprise.Username, "pass123");
+            await DomainSrv.DomainUpdateAsync(new DomainUpdateReq { DomainNo = listed.DomainNo, DomainName = "b.example.com", Remark = "乙" });
+            Assert.Equal("b.example.com", Assert.Single(await ListDomainsAsync()).DomainName);
+            await DomainSrv.DomainDeleteAsync(new DomainDeleteReq { DomainNo = listed.DomainNo });
+            Assert.Empty(await ListDomainsAsync());
+        }
+
+        [Fact]
+        public async Task DomainRefusesEmptyDuplicateAndAnotherEnterprisesDomain()
+        {
+            long othersNo;
+            lock (Stub.State)
+                othersNo = Stub.State.Domains.First(d => d.Owner.Username == "enterprise").DomainNo;
+            await NewEnterpriseAsync();
+            await DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "c.example.com" });
+            var own = Assert.Single(await ListDomainsAsync());
+
+            Assert.Equal(400, await StatusOf(() => DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "  " })));
+            Assert.Equal(409, await StatusOf(() => DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "C.example.com" })));
+            // Saving a domain under its own name is no conflict.
+            await DomainSrv.DomainUpdateAsync(new DomainUpdateReq { DomainNo = own.DomainNo, DomainName = "c.example.com", Remark = "改" });
+            Assert.Equal(404, await StatusOf(() => DomainSrv.DomainUpdateAsync(new DomainUpdateReq { DomainNo = othersNo, DomainName = "x.example.com" })));
+        }
+
+        [Fact]
+        public async Task BannerAdsRoundTripThroughAddListAndEdit()
+        {
+            await NewEnterpriseAsync();
+            var ads = new AdsListResp();
+            ads.Datas.Add(new AdsInfo { Title = "一", ImageUrl = "https://example.com/1.png", LinkUrl = "https://example.com/1" });
+            ads.Datas.Add(new AdsInfo { Title = "二", ImageUrl = "https://example.com/2.png" });
+            await BannerSrv.BannerJsonAddAsync(new BannerJsonAddReq { Title = "首页", JsonContent = JsonConvert.SerializeObject(ads) });
+
+            var banner = Assert.Single((await BannerSrv.BannerJsonListAsync(new BannerJsonListReq())).Datas);
+            var listed = JsonConvert.DeserializeObject<AdsListResp>(banner.JsonContent);
+            Assert.Equal(new[] { "一", "二" }, listed.Datas.Select(a => a.Title));
+            Assert.Equal("https://example.com/1", listed.Datas[0].LinkUrl);
+            Assert.All(listed.Datas, a => Assert.True(a.AdsNo > 0));
+
+            var kept = listed.Datas[1];
+            kept.Title = "二改";
+            listed.Datas = new List<AdsInfo> { kept, new AdsInfo { Title = "三", ImageUrl = "https://example.com/3.png" } };
+            await BannerSrv.BannerJsonUpdateAsync(new BannerJsonUpdateReq { BannerJsonNo = banner.BannerJsonNo, Title = "首页", JsonContent = JsonConvert.SerializeObject(listed) });
+
+            var edited = JsonConvert.DeserializeObject<AdsListResp>(Assert.Single((await BannerSrv.BannerJsonListAsync(new BannerJsonListReq())).Datas).JsonContent);
+            Assert.Equal(new[] { "二改", "三" }, edited.Datas.Select(a => a.Title));
+            Assert.Equal(kept.AdsNo, edited.Datas[0].AdsNo);
+            Assert.NotEqual(kept.AdsNo, edited.Datas[1].AdsNo);
+        }
+
+        [Fact]
+        public async Task BannerRefusesBadContentAndAccountsWithoutTheSwitch()
+        {
+            var enterprise = await NewEnterpriseAsync();
+            Assert.Equal(400, await StatusOf(() => BannerSrv.BannerJsonAddAsync(new BannerJsonAddReq { Title = "坏", JsonContent = "not json" })));
+            var noImage = JsonConvert.SerializeObject(new AdsListResp { Datas = new List<AdsInfo> { new AdsInfo { Title = "无图" } } });
+            Assert.Equal(400, await StatusOf(() => BannerSrv.BannerJsonAddAsync(new BannerJsonAddReq { Title = "坏", JsonContent = noImage })));
+            Assert.Equal(404, await StatusOf(() => BannerSrv.BannerJsonDeleteAsync(new BannerJsonDeleteReq { BannerJsonNo = -1 })));
+
+            lock (Stub.State)
+                enterprise.BannerEnabled = false;
+            Assert.Equal(403, await StatusOf(() => BannerSrv.BannerJsonListAsync(new BannerJsonListReq())));
+            await Stub.LoginAsync(NewStaff(enterprise, true).Username, "pass123");
+            Assert.Equal(403, await StatusOf(() => BannerSrv.BannerJsonListAsync(new BannerJsonListReq())));
+        }
+    }
+}
