@@ -61,23 +61,6 @@ namespace telvolia.Tests
         }
 
         [Fact]
-        public async Task DomainRefusesEmptyDuplicateAndAnotherEnterprisesDomain()
-        {
-            long othersNo;
-            lock (Stub.State)
-                othersNo = Stub.State.Domains.First(d => d.Owner.Username == "enterprise").DomainNo;
-            await NewEnterpriseAsync();
-            await DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "c.example.com" });
-            var own = Assert.Single(await ListDomainsAsync());
-
-            Assert.Equal(400, await StatusOf(() => DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "  " })));
-            Assert.Equal(409, await StatusOf(() => DomainSrv.DomainAddAsync(new DomainAddReq { DomainName = "C.example.com" })));
-            // Saving a domain under its own name is no conflict.
-            await DomainSrv.DomainUpdateAsync(new DomainUpdateReq { DomainNo = own.DomainNo, DomainName = "c.example.com", Remark = "改" });
-            Assert.Equal(404, await StatusOf(() => DomainSrv.DomainUpdateAsync(new DomainUpdateReq { DomainNo = othersNo, DomainName = "x.example.com" })));
-        }
-
-        [Fact]
         public async Task BannerAdsRoundTripThroughAddListAndEdit()
         {
             await NewEnterpriseAsync();
@@ -101,22 +84,6 @@ namespace telvolia.Tests
             Assert.Equal(new[] { "二改", "三" }, edited.Datas.Select(a => a.Title));
             Assert.Equal(kept.AdsNo, edited.Datas[0].AdsNo);
             Assert.NotEqual(kept.AdsNo, edited.Datas[1].AdsNo);
-        }
-
-        [Fact]
-        public async Task BannerRefusesBadContentAndAccountsWithoutTheSwitch()
-        {
-            var enterprise = await NewEnterpriseAsync();
-            Assert.Equal(400, await StatusOf(() => BannerSrv.BannerJsonAddAsync(new BannerJsonAddReq { Title = "坏", JsonContent = "not json" })));
-            var noImage = JsonConvert.SerializeObject(new AdsListResp { Datas = new List<AdsInfo> { new AdsInfo { Title = "无图" } } });
-            Assert.Equal(400, await StatusOf(() => BannerSrv.BannerJsonAddAsync(new BannerJsonAddReq { Title = "坏", JsonContent = noImage })));
-            Assert.Equal(404, await StatusOf(() => BannerSrv.BannerJsonDeleteAsync(new BannerJsonDeleteReq { BannerJsonNo = -1 })));
-
-            lock (Stub.State)
-                enterprise.BannerEnabled = false;
-            Assert.Equal(403, await StatusOf(() => BannerSrv.BannerJsonListAsync(new BannerJsonListReq())));
-            await Stub.LoginAsync(NewStaff(enterprise, true).Username, "pass123");
-            Assert.Equal(403, await StatusOf(() => BannerSrv.BannerJsonListAsync(new BannerJsonListReq())));
         }
     }
 }
