@@ -29,6 +29,10 @@ namespace telvolia.Services.Models
         /// </summary>
         public DateTime WorkDate2 => new DateTime(WorkDate / 10000, (WorkDate % 10000) / 100, WorkDate % 100); 
         public long WorkMs { get; set; }            // 总工作毫秒数（全天）
+        /// <summary>
+        /// WorkMs in hours, for the calendar cell.
+        /// </summary>
+        public double WorkHours => WorkMs / 3600000.0;
         public List<AttendanceShiftInfo> Shifts { get; set; } = new List<AttendanceShiftInfo>();
     }
 

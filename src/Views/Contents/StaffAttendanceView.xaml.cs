@@ -123,7 +123,7 @@ namespace telvolia.Views.Contents
                 var resp = await AttendanceSrv.GetAttendanceDailyAsync(int.Parse(_currentDate.ToString("yyyyMM")));
                 TxtMonth.Text = _currentDate.ToString("yyyy MMM") + $" (所有时间均以GMT{resp.TimeZone}显示)";
                 //处理
-                HandleAttendanceActionBtn((AttendanceAction)resp.NowAction);
+                HandleAttendanceActionBtn(resp.ActionEnum);
                 this.TxtActionStatus.Text = "当前状态：" + resp.ActionStatusDesc;
                 //渲染日历控件
                 _daysList.Clear();
