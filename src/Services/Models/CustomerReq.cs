@@ -14,7 +14,7 @@ namespace telvolia.Services.Models
         public string Title { get; set; } = string.Empty;
 
         [DefaultValue(-1)]
-        public int Status { get; set; }                 // -1 = 全部
+        public int Status { get; set; } = -1;           // -1 = 全部
 
         [DefaultValue("")]
         public string CompleteStartDate { get; set; } = string.Empty;     // yyyy-MM-dd, 空字符串 = 不限
@@ -61,7 +61,7 @@ namespace telvolia.Services.Models
         public string Title { get; set; } = string.Empty;
 
         [DefaultValue(-1)]
-        public int Status { get; set; }                 // -1 = 全部
+        public int Status { get; set; } = -1;           // -1 = 全部
 
         [DefaultValue("")]
         public string CompleteStartDate { get; set; } = string.Empty;     // yyyy-MM-dd, 空字符串 = 不限
