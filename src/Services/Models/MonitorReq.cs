@@ -29,7 +29,7 @@ namespace telvolia.Services.Models
         public long GroupNo { get; set; }
         public string Name { get; set; } = string.Empty;
         public string Target { get; set; } = string.Empty;             // 监控的网址或主机
-        public int MonitorType { get; set; }
+        public int MonitorType { get; set; }            // 1 HTTP, 2 Ping, 3 TCP
         public int IntervalSeconds { get; set; }
     }
 
@@ -60,10 +60,10 @@ namespace telvolia.Services.Models
     public class MonitorTaskStatusUpdateReq : BaseReq
     {
         public long TaskNo { get; set; }
-        public int Status { get; set; }
+        public int Status { get; set; }                 // 1 监控中, 0 已暂停
     }
 
-    public class MonitorLogReq : TimePageReq
+    public class MonitorLogReq : BasePageReq
     {
         public long TaskNo { get; set; }
     }
@@ -76,7 +76,7 @@ namespace telvolia.Services.Models
     public class MonitorResponseTimeReq : BaseReq
     {
         public long TaskNo { get; set; }
-        public long StartTime { get; set; }
+        public long StartTime { get; set; }             // Unix 毫秒
         public long EndTime { get; set; }
     }
 
@@ -100,6 +100,7 @@ namespace telvolia.Services.Models
 
     public class MonitorConnectionsReq : BaseReq
     {
+        public long TaskNo { get; set; }
     }
 
     public class MonitorNodeProxyMenuReq : BaseReq
@@ -108,9 +109,6 @@ namespace telvolia.Services.Models
 
     public class MonitorAgentTestReq : BaseReq
     {
-        public string NodeId { get; set; } = string.Empty;
-        public long? ProxyNo { get; set; }
-        public string Target { get; set; } = string.Empty;
-        public int MonitorType { get; set; }
+        public long TaskNo { get; set; }                // 由任务所在分组的节点与代理立即检测一次
     }
 }
