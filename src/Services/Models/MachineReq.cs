@@ -18,9 +18,8 @@ namespace telvolia.Services.Models
 
     public class MachineBuyReq : BaseReq
     {
-        public long PlanNo { get; set; }
         public long PveNo { get; set; }             // 取自 MachinePveMenuResp
-        public int Quantity { get; set; }
+        public int PaymentType { get; set; }        // PaymentType 的整数值: 1 月, 2 季, 3 年
     }
 
     public class MachineTagsReq : MachineBaseReq

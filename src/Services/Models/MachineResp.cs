@@ -1,4 +1,8 @@
+using telvolia.Constants;
+using telvolia.Helper;
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace telvolia.Services.Models
 {
@@ -17,6 +21,14 @@ namespace telvolia.Services.Models
         public bool AutoRenewal { get; set; }
         public long ExpireTime { get; set; }
         public long CreateTime { get; set; }
+        public decimal RenewalPrice { get; set; }       // 续约一个付款周期的价格
+        public List<TagInfo> Tags { get; set; } = new List<TagInfo>();
+
+        public string StatusText => ((MachineStatus)Status).GetDescription();
+
+        public string ExpireText => DateTimeOffset.FromUnixTimeMilliseconds(ExpireTime).LocalDateTime.ToString("yyyy-MM-dd HH:mm");
+
+        public string TagsText => string.Join(", ", Tags.Select(t => t.TagName));
     }
 
     public class MachineAccessResp
@@ -69,6 +81,8 @@ namespace telvolia.Services.Models
         public double CpuUsage { get; set; }
         public double MemoryUsage { get; set; }
         public double DiskUsage { get; set; }
+
+        public string CollectTimeText => DateTimeOffset.FromUnixTimeMilliseconds(CollectTime).LocalDateTime.ToString("HH:mm:ss");
     }
 
     public class MachineMonitorScreenshotResp
@@ -87,5 +101,6 @@ namespace telvolia.Services.Models
     {
         public long PveNo { get; set; }
         public string Name { get; set; } = string.Empty;
+        public decimal MonthPrice { get; set; }         // 每月价格, 季 = 3 个月, 年 = 12 个月
     }
 }

@@ -1,0 +1,123 @@
+using ApiServer;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using telvolia.Constants;
+using telvolia.Properties;
+using telvolia.Services;
+using telvolia.Services.Models;
+using Xunit;
+
+namespace telvolia.Tests
+{
+    public class MachineTests
+    {
+        private static Machine Add(Account owner, string name, int days)
+        {
+            lock (Stub.State)
+                return Stub.State.AddMachine(owner, name, Stub.State.PveMenu[0], PaymentType.Month, StubState.Now() + days * 86400000L);
+        }
+
+        private static async Task<int> StatusOf(Machine machine) =>
+            (await MachineSrv.GetMyMachinesAsync()).Datas.Single(m => m.MachineId == machine.MachineId).Status;
+
+        [Fact]
+        public async Task ListSearchesAndPages()
+        {
+            var account = await Stub.NewAccountAsync();
+            for (var i = 1; i <= 3; i++)
+                Add(account, "办公机-" + i, 10);
+            Add(account, "测试机", 10);
+
+            var page = await MachineSrv.GetMyMachinesAsync(new MachineListReq { SearchText = "办公", PageIndex = 2, PageSize = 2 });
+            Assert.Equal(3, page.Total);
+            Assert.StartsWith("办公机-", page.Datas.Single().MachineName);
+        }
+
+        [Fact]
+        public async Task CommandsMoveTheStatusAndABatchRunsOnAllOrNone()
+        {
+            var account = await Stub.NewAccountAsync(2);
+            var first = Add(account, "一号", 10);
+            var second = Add(account, "二号", 10);
+
+            await MachineSrv.MachineShutdownAsync(first.MachineId);
+            Assert.Equal((int)MachineStatus.Closed, await StatusOf(first));
+
+            // The closed machine refuses a second shutdown, so the batch leaves the other one running.
+            var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineShutdownBatchAsync(new List<string> { second.MachineId, first.MachineId }));
+            Assert.Equal(409, ex.StatusCode);
+            Assert.Equal((int)MachineStatus.Running, await StatusOf(second));
+
+            await MachineSrv.MachineTerminateBatchAsync(new List<string> { first.MachineId, second.MachineId });
+            Assert.Equal((int)MachineStatus.Terminated, await StatusOf(first));
+            Assert.Equal((int)MachineStatus.Terminated, await StatusOf(second));
+            ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineRebootAsync(first.MachineId));
+            Assert.Equal(409, ex.StatusCode);
+        }
+
+        [Fact]
+        public async Task BuyingNeedsTheBalanceAndShowsInTheConsumeLog()
+        {
+            await Stub.NewAccountAsync();
+            var option = (await MachineSrv.MachinePveMenuAsync()).Datas[0];
+            var req = new MachineBuyReq { PveNo = option.PveNo, PaymentType = (int)PaymentType.Quarter };
+
+            var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineBuyAsync(req));
+            Assert.Equal(402, ex.StatusCode);
+            Assert.Equal(0, (await MachineSrv.GetMyMachinesAsync()).Total);
+
+            await Stub.PayAsync(500);
+            await MachineSrv.MachineBuyAsync(req);
+            Assert.Equal(500 - 3 * option.MonthPrice, Settings.Default.Balance);
+            Assert.Equal((int)MachineStatus.Configuring, (await MachineSrv.GetMyMachinesAsync()).Datas.Single().Status);
+            var consume = await LogSrv.GetConsumeLogAsync("", 1, 10);
+            Assert.Equal((int)TradeType.BuyMachine, consume.Datas.Single().TradeType);
+            Assert.Equal(3 * option.MonthPrice, consume.Datas.Single().Amount);
+        }
+
+        [Fact]
+        public async Task AnExpiredMachineIsRefusedUntilRenewed()
+        {
+            var account = await Stub.NewAccountAsync();
+            var machine = Add(account, "过期机", -1);
+            Assert.Equal((int)MachineStatus.Expired, await StatusOf(machine));
+
+            var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineRebootAsync(machine.MachineId));
+            Assert.Equal(403, ex.StatusCode);
+            ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineRenewalAsync(machine.MachineId));
+            Assert.Equal(402, ex.StatusCode);
+
+            await Stub.PayAsync(100);
+            await MachineSrv.MachineRenewalAsync(machine.MachineId);
+            Assert.Equal((int)MachineStatus.Running, await StatusOf(machine));
+            await MachineSrv.MachineRebootAsync(machine.MachineId);
+            Assert.Equal((int)MachineStatus.Rebooting, await StatusOf(machine));
+        }
+
+        [Fact]
+        public async Task AnAssignedMachineAppearsInTheStaffList()
+        {
+            var enterprise = await Stub.NewAccountAsync(2);
+            Account staff;
+            lock (Stub.State)
+            {
+                staff = Stub.State.AddAccount("s" + Guid.NewGuid().ToString("N").Substring(0, 10), "pass123", 2, 4);
+                staff.Enterprise = enterprise;
+            }
+            var machine = Add(enterprise, "客服机", 10);
+            Add(enterprise, "财务机", 10);
+
+            var choices = await MachineSrv.MachineEmployeeAsync(machine.MachineId);
+            Assert.Equal(staff.MemberNo, choices.Datas.Single().MemberNo);
+            await MachineSrv.MachineEmployeeAssignToAsync(machine.MachineId, new List<long> { staff.MemberNo });
+            Assert.Equal(staff.MemberNo, (await MachineSrv.MachineEmployeeAllocatedAsync(machine.MachineId)).Datas.Single().MemberNo);
+
+            await Stub.LoginAsync(staff.Username, "pass123");
+            Assert.Equal(machine.MachineId, (await MachineSrv.GetMyMachinesAsync()).Datas.Single().MachineId);
+            var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineShutdownAsync(machine.MachineId));
+            Assert.Equal(403, ex.StatusCode);
+        }
+    }
+}
