@@ -11,6 +11,12 @@ namespace telvolia.Helper
 
         public static bool IsConnected(string machineId) => machineId != null && _connected.ContainsKey(machineId);
 
+        public static void MarkConnected(string machineId)
+        {
+            if (machineId != null)
+                _connected[machineId] = true;
+        }
+
         public static void MarkDisconnected(string machineId)
         {
             if (machineId != null)

@@ -859,7 +859,7 @@ namespace telvolia.Views
             // The window is shown before the toolbar is attached, because the toolbar is
             // positioned against the window that hosts the view.
             window.Show();
-            ShowRdpToolbar(machineId, rdpView, isDetached: true);
+            ShowRdpToolbarWhenLoaded(machineId, rdpView, isDetached: true);
         }
 
         private void ReattachRdpTabFromChild(string machineId)
@@ -917,7 +917,24 @@ namespace telvolia.Views
             Properties.Settings.Default.Save();
             RenderRdpTabs();
             RefreshExitFullscreenButton();
-            ShowRdpToolbar(machineId, rdpView, isDetached: false);
+            ShowRdpToolbarWhenLoaded(machineId, rdpView, isDetached: false);
+        }
+
+        /// <summary>
+        /// After a detach or reattach, the removal from the old parent raises the view's Unloaded
+        /// later, which would close a toolbar hooked to it now. The toolbar is shown once the view
+        /// has loaded in its new host, if it is still there and, docked, still the active tab.
+        /// </summary>
+        private void ShowRdpToolbarWhenLoaded(string machineId, RDPView rdpView, bool isDetached)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (!_rdpViews.TryGetValue(machineId, out var current) || !ReferenceEquals(current, rdpView))
+                    return;
+                if (isDetached ? !_detachedRdpWindows.ContainsKey(machineId) : _activeTabId != machineId)
+                    return;
+                ShowRdpToolbar(machineId, rdpView, isDetached);
+            }), System.Windows.Threading.DispatcherPriority.Loaded);
         }
 
         private void DetachRdpViewFromWindow(Window window, RDPView rdpView)

@@ -119,5 +119,27 @@ namespace telvolia.Tests
             var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineShutdownAsync(machine.MachineId));
             Assert.Equal(403, ex.StatusCode);
         }
+
+        [Fact]
+        public async Task AccessAnswersThePlainPasswordOfTheStoredMachineAndRefusesOthers()
+        {
+            var account = await Stub.NewAccountAsync();
+            var machine = Add(account, "远程机", 10);
+            var expired = Add(account, "过期机", -1);
+            await MachineSrv.MachinePasswordAsync(machine.MachineId, "Remote#2026");
+
+            Settings.Default.RDPMachineId = machine.MachineId;
+            var access = await MachineSrv.MachineAccessAsync();
+            Assert.Equal("Remote#2026", access.MachinePassword);
+            Assert.Equal(machine.MachineIp, access.MachineIp);
+            Assert.Equal(machine.MachineId, (await MachineSrv.MachineRecentAsync()).Datas.Single().MachineId);
+
+            Settings.Default.RDPMachineId = expired.MachineId;
+            var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineAccessAsync());
+            Assert.Equal(403, ex.StatusCode);
+            Settings.Default.RDPMachineId = Stub.State.Machines.First(m => m.Owner.Username == "basic").MachineId;
+            ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineAccessAsync());
+            Assert.Equal(404, ex.StatusCode);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Text;
 using telvolia.Constants;
 using telvolia.Services.Models;
 
@@ -37,6 +38,21 @@ public static partial class StubServer
             app.Post<MachineBatchReq>(state, path + "/batch", (account, req) => { state.RunCommand(account, req.MachineIds, command); return null; });
         }
 
+        app.Post<MachineAccessReq>(state, "/api/machine/access", (account, req) =>
+        {
+            var machine = state.FindMachine(account, req.MachineId);
+            StubState.RequireRunning(machine);
+            machine.LastAccessTime = StubState.Now();
+            state.Log(account, MemberActionType.RemoteConnection, $"远程连接机器 {machine.MachineName}（{machine.MachineIp}）");
+            return new MachineAccessResp
+            {
+                MachineId = machine.MachineId,
+                MachineIp = machine.MachineIp,
+                MachinePort = machine.Port,
+                MachineUsername = machine.LoginUser,
+                MachinePassword = StubState.EncryptPassword(machine.Password),
+            };
+        });
         app.Put<MachineRenameReq>(state, "/api/machine/rename", (account, req) =>
         {
             var machine = state.ManagedMachine(account, req.MachineId);
@@ -214,6 +230,27 @@ public partial class StubState
         };
         Machines.Add(machine);
         return machine;
+    }
+
+    /// <summary>The public half of the key pair whose private half the client holds (RsaFixed).</summary>
+    private const string MachinePasswordPublicKeyPem = @"
+-----BEGIN PUBLIC KEY-----
+MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAiE6+3P2dlmtZjIf7FKoR
+ITaulkQ+Z6ulRdnQMJg4TGG13/Btn6ecPnpfK8vy+R+bQ4tAuCrTOOSRaa0adB00
+cCI1EzCReAykQRXFmj9SbTCJXniB65K3hQMWhlIoeDjZqzNiJ+rSKqWoPT3WxD/a
+w/2NeyiocNOaeqA1cSuy+aph1agfPXLgHPX2oX8sLlsOhQNOHbRyqHfs2lNmv5oH
++q+8H3EKdktZXwe+I+nVYDD33L9rlRuCf4UG8gAtOcyJCyFT7QWpP/8qFPl/Extt
+73gmJvWINAIzBPEiDeqo4p9ZUA0k0uhRFDNEM1XoKQVSfiafqLHx5UoKZ3eTgHWd
+GQIDAQAB
+-----END PUBLIC KEY-----
+";
+
+    /// <summary>A machine password as it travels: RSA OAEP-SHA256 with the client's public key, base64.</summary>
+    public static string EncryptPassword(string password)
+    {
+        using var rsa = RSA.Create();
+        rsa.ImportFromPem(MachinePasswordPublicKeyPem);
+        return Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(password), RSAEncryptionPadding.OaepSHA256));
     }
 
     public static int Months(PaymentType paymentType) => paymentType switch
