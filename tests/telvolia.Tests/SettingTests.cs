@@ -1,9 +1,11 @@
 using ApiServer;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using telvolia.Helper;
 using telvolia.Properties;
+using telvolia.Constants;
 using telvolia.Services;
 using telvolia.Services.Models;
 using Xunit;
@@ -80,11 +82,15 @@ namespace telvolia.Tests
             var enterprise = await Stub.NewAccountAsync(2);
             var first = await CreateEmployeeAsync("pw", "a");
             var second = await CreateEmployeeAsync("pw", "b");
+            Machine m1, m2;
             lock (Stub.State)
-                foreach (var id in new[] { "m1", "m2" })
-                    Stub.State.Machines.Add(new Machine { MachineId = enterprise.Username + id, MachineName = id, Owner = enterprise });
-            await EmployeeSrv.EmployeeMachinesUpdateAsync(first, new List<string> { enterprise.Username + "m1" });
-            await EmployeeSrv.EmployeeMachinesBatchUpdateAsync(new List<long> { first, second }, new List<string> { enterprise.Username + "m2" });
+            {
+                var expire = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeMilliseconds();
+                m1 = Stub.State.AddMachine(enterprise, "m1", Stub.State.PveMenu[0], PaymentType.Month, expire);
+                m2 = Stub.State.AddMachine(enterprise, "m2", Stub.State.PveMenu[0], PaymentType.Month, expire);
+            }
+            await EmployeeSrv.EmployeeMachinesUpdateAsync(first, new List<string> { m1.MachineId });
+            await EmployeeSrv.EmployeeMachinesBatchUpdateAsync(new List<long> { first, second }, new List<string> { m2.MachineId });
 
             Assert.Equal(2, (await EmployeeSrv.EmployeeMachinesAsync(first)).Datas.Count);
             Assert.Equal("m2", Assert.Single((await EmployeeSrv.EmployeeMachinesAllocatedAsync(first)).Datas).MachineName);

@@ -220,7 +220,7 @@ public partial class StubState
         {
             MachineId = "M" + no,
             MachineName = name,
-            MachineIp = $"10.20.{no / 250 % 250}.{no % 250 + 1}",
+            MachineIp = $"203.0.113.{no % 250 + 1}",
             Owner = owner,
             ExpireTime = expireTime,
             Pve = pve,

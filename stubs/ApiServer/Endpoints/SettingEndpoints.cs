@@ -116,14 +116,14 @@ public static partial class StubServer
         app.Post<EmployeeMachinesReq>(state, "/api/employee/machines", (account, req) =>
         {
             state.RequireEmployee(account, req.MemberNo);
-            return new EmployeeMachinesResp { Datas = state.Machines.Where(m => m.Owner == account).Select(StubState.ToMachineInfo).ToList() };
+            return new EmployeeMachinesResp { Datas = state.Machines.Where(m => m.Owner == account).Select(state.ToInfo).ToList() };
         });
         app.Post<EmployeeMachinesAllocatedReq>(state, "/api/employee/machines/allocated", (account, req) =>
         {
             var employee = state.RequireEmployee(account, req.MemberNo);
             return new EmployeeMachinesAllocatedResp
             {
-                Datas = state.Machines.Where(m => m.Owner == account && m.EmployeeNos.Contains(employee.MemberNo)).Select(StubState.ToMachineInfo).ToList()
+                Datas = state.Machines.Where(m => m.Owner == account && m.EmployeeNos.Contains(employee.MemberNo)).Select(state.ToInfo).ToList()
             };
         });
         app.Put<EmployeeMachinesUpdateReq>(state, "/api/employee/machines/update", (account, req) =>
@@ -247,17 +247,6 @@ public partial class StubState
         if (account.AccountType != 1)
             throw new StubError(403, "子帐号不能执行此操作");
     }
-
-    public static TagInfo ToTagInfo(Tag tag) => new() { TagNo = tag.TagNo, TagName = tag.TagName, Color = tag.Color };
-
-    public static MachineInfo ToMachineInfo(Machine machine) => new()
-    {
-        MachineId = machine.MachineId,
-        MachineName = machine.MachineName,
-        MachineIp = machine.MachineIp,
-        Status = (int)machine.Status,
-        ExpireTime = machine.ExpireTime,
-    };
 
     public Tag RequireTag(Account account, long tagNo)
     {
