@@ -39,6 +39,7 @@ namespace telvolia.Services.Models
     public class SecuritySpecialPasswordResp
     {
         public bool IsEnabled { get; set; }
+        public bool HasPassword { get; set; }           // 已设置特殊密码（密码本身不返回）
         public int Mode { get; set; }
         public int LockHours { get; set; }
     }
@@ -71,8 +72,7 @@ namespace telvolia.Services.Models
     public class SecurityOtpResp
     {
         public bool IsEnabled { get; set; }
-        public string OtpSecret { get; set; } = string.Empty;
-        public string OtpUri { get; set; } = string.Empty;          // otpauth:// 链接, 供生成二维码
+        public string OtpSecret { get; set; } = string.Empty;       // base32, 填入验证器
     }
 
     public class SecurityLoginLockEmployeeResp
