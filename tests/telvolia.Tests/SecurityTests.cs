@@ -1,5 +1,6 @@
 using OtpNet;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Services;
 using telvolia.Services.Models;
 using Xunit;
@@ -11,8 +12,10 @@ namespace telvolia.Tests
         [Fact]
         public async Task WhitelistEntryIsListedAndDeleted()
         {
-            await Stub.NewAccountAsync();
+            var account = await Stub.NewAccountAsync();
             await SecuritySrv.WhitelistAddAsync("10.0.0.8", "办公室");
+            lock (Stub.State)
+                Assert.Contains(Stub.State.ActionLogs, l => l.Account == account && l.ActionType == MemberActionType.SecuritySetting);
             var list = await SecuritySrv.GetWhitelistListAsync();
             Assert.Equal("办公室", Assert.Single(list.Datas).Remark);
             Assert.Equal(409, (await Assert.ThrowsAsync<ApiException>(() => SecuritySrv.WhitelistAddAsync("10.0.0.8", ""))).StatusCode);

@@ -37,7 +37,7 @@ namespace telvolia.Services.Models
     {
         public bool IsEnabled { get; set; }
         public string SpecialPwd { get; set; } = string.Empty;      // MD5, 空字符串表示不修改密码
-        public int Mode { get; set; }
+        public int Mode { get; set; }                               // 1 锁定帐户 LockHours 小时, 2 锁定帐户直至解锁
         public int LockHours { get; set; }
     }
 
