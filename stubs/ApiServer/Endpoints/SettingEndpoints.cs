@@ -75,6 +75,7 @@ public static partial class StubServer
             employee.Name = (req.Name ?? string.Empty).Trim();
             employee.Enterprise = account;
             employee.EmployeeCreateTime = StubState.Now();
+            StubState.ApplyLoginLock(employee, account.Security.EmployeeLoginLock);
             state.Log(account, MemberActionType.EmployeeManagement, $"新增员工 {employee.Username}");
             return null;
         });
