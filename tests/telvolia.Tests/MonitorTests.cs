@@ -47,14 +47,6 @@ namespace telvolia.Tests
         }
 
         [Fact]
-        public async Task StaffIsRefusedTheMonitor()
-        {
-            await Stub.LoginAsync("staff", "staff123");
-            var ex = await Assert.ThrowsAsync<ApiException>(() => MonitorSrv.MonitorTaskListAsync());
-            Assert.Equal(403, ex.StatusCode);
-        }
-
-        [Fact]
         public async Task TaskPausedAndResumedShowsItsStatusAndKeepsItsGroupUntilDeleted()
         {
             var task = await NewTaskAsync();

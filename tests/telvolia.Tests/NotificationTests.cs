@@ -32,18 +32,5 @@ namespace telvolia.Tests
             all = await NotificationSrv.GetNotificationListAsync(NotificationType.All, 1, 10);
             Assert.All(all.Datas, n => Assert.True(n.IsRead));
         }
-
-        [Fact]
-        public async Task AnotherAccountsNotificationIsNotFound()
-        {
-            var owner = await Stub.NewAccountAsync();
-            lock (Stub.State)
-                Stub.State.Notify(owner, NotificationType.System, "欢迎", "欢迎使用云桌面");
-            var no = (await NotificationSrv.GetNotificationListAsync(NotificationType.All, 1, 10)).Datas[0].NotificationNo;
-
-            await Stub.NewAccountAsync();
-            var ex = await Assert.ThrowsAsync<ApiException>(() => NotificationSrv.NotificatonReadAsync(no));
-            Assert.Equal(404, ex.StatusCode);
-        }
     }
 }

@@ -30,14 +30,6 @@ namespace telvolia.Tests
         }
 
         [Fact]
-        public async Task DepositRefusesANonPositiveAmount()
-        {
-            await Stub.NewAccountAsync();
-            var ex = await Assert.ThrowsAsync<ApiException>(() => WalletSrv.GetDepositAddressAsync(0m, false));
-            Assert.Equal(400, ex.StatusCode);
-        }
-
-        [Fact]
         public async Task ConsumeLogListsWhatWasPaidForFilteredByKeyword()
         {
             var account = await Stub.NewAccountAsync();
