@@ -108,7 +108,7 @@ namespace telvolia.Views
             }
             catch (ApiException ex)
             {
-                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+                DialogHelper.Warning(RefusalMessage(ex));
             }
             catch
             {
@@ -119,6 +119,10 @@ namespace telvolia.Views
                 BtnSubmit.IsEnabled = true;
             }
         }
+
+        // ApiClient puts the server's ErrorResp.Errors into the message, or "HTTP nnn" when it sent none.
+        private static string RefusalMessage(ApiException ex) =>
+            ex.Message != $"HTTP {ex.StatusCode}" ? ex.Message : ErrorHandling.ApiMessage(ex.StatusCode);
 
         // UnlockMode 2 unlocks with the PIN; a lock in mode 1 only lifts after its lock hours.
         private static bool IsPinUnlock(UserLoginErrorResp error) => error.IsLocked && error.UnlockMode == 2;
@@ -142,7 +146,7 @@ namespace telvolia.Views
             }
             catch (ApiException ex)
             {
-                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+                DialogHelper.Warning(RefusalMessage(ex));
             }
             catch
             {
