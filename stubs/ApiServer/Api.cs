@@ -1,3 +1,4 @@
+// Stand-in server: the endpoint plumbing every area uses (JSON, the session check, refusals).
 using Newtonsoft.Json;
 using telvolia.Services.Models;
 

@@ -1,3 +1,4 @@
+// Stand-in server: the in-memory state (accounts, sessions, machines, tags, logs) and the demo seed.
 using telvolia.Constants;
 using telvolia.Helper;
 
@@ -114,11 +115,9 @@ public partial class StubState
         foreach (var account in Accounts)
             Notify(account, NotificationType.System, "欢迎", "欢迎使用云桌面");
 
-        SeedWallet();
         SeedMachines();
         SeedSecurity();
         SeedSettings();
-        SeedNotifications();
         SeedAttendance();
         SeedBusiness();
         SeedMonitor();
@@ -126,11 +125,9 @@ public partial class StubState
         SeedBanners();
     }
 
-    partial void SeedWallet();
     partial void SeedMachines();
     partial void SeedSecurity();
     partial void SeedSettings();
-    partial void SeedNotifications();
     partial void SeedAttendance();
     partial void SeedBusiness();
     partial void SeedMonitor();

@@ -1,3 +1,4 @@
+// Stand-in server: customers, their events (export as .xlsx, import) and memos with memo tags.
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -1,3 +1,4 @@
+// Stand-in server: machines (list, access, manage, buy, renew, assign to staff) and the dashboard.
 using System.Security.Cryptography;
 using System.Text;
 using telvolia.Constants;

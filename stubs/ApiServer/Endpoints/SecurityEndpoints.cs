@@ -1,3 +1,4 @@
+// Stand-in server: the security settings of an account and the staff rules of an enterprise.
 using System.Net;
 using OtpNet;
 using telvolia.Constants;

@@ -1,3 +1,4 @@
+// Stand-in server: tags, employees, upgrade plans and the upgrade.
 using telvolia.Constants;
 using telvolia.Services.Models;
 

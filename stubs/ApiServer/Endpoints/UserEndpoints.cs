@@ -1,3 +1,4 @@
+// Stand-in server: sign-in (password, PIN, one-time code), registration, customer service and the marquee.
 using OtpNet;
 using telvolia.Constants;
 using telvolia.Services.Models;

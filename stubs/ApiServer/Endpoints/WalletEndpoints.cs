@@ -1,3 +1,4 @@
+// Stand-in server: balance, deposits (left unpaid; see MarkDepositPaid) and the deposit and consume logs.
 using telvolia.Constants;
 using telvolia.Services.Models;
 
