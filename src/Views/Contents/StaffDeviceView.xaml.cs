@@ -35,7 +35,7 @@ namespace telvolia.Views.Contents
         {
             try
             {
-                // The stand-in answers a staff member only the machines assigned to him.
+                // The server answers a staff member only the machines assigned to him.
                 var resp = await MachineSrv.GetMyMachinesAsync(new MachineListReq
                 {
                     SearchText = (TxtSearch.Text ?? "").Trim(),
