@@ -17,12 +17,7 @@ namespace telvolia.Tests
         public async Task ADayOfPunchesGivesTheDailyAndReportTimesAndOutOfOrderIsRefused()
         {
             var enterprise = await Stub.NewAccountAsync(2);
-            Account staff;
-            lock (Stub.State)
-            {
-                staff = Stub.State.AddAccount(enterprise.Username + "s", "pass123", 2, 4);
-                staff.Enterprise = enterprise;
-            }
+            var staff = Stub.NewStaff(enterprise);
             await Stub.LoginAsync(staff.Username, "pass123");
 
             Assert.Equal(AttendanceAction.WorkEnd, (await AttendanceSrv.GetAttendanceDailyAsync(202601)).ActionEnum);

@@ -18,14 +18,9 @@ namespace telvolia.Tests
         private static async Task<(Account Enterprise, Account Staff)> NewEnterpriseAsync()
         {
             var enterprise = await Stub.NewAccountAsync(2);
-            Account staff;
+            var staff = Stub.NewStaff(enterprise);
             lock (Stub.State)
-            {
-                enterprise.BusinessEnabled = true;
-                staff = Stub.State.AddAccount(enterprise.Username + "s", "pass123", 2, 4);
-                staff.Enterprise = enterprise;
-                staff.BusinessEnabled = true;
-            }
+                enterprise.BusinessEnabled = staff.BusinessEnabled = true;
             return (enterprise, staff);
         }
 

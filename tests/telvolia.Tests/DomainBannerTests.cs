@@ -22,13 +22,10 @@ namespace telvolia.Tests
 
         private static Account NewStaff(Account enterprise, bool domainEnabled)
         {
+            var staff = Stub.NewStaff(enterprise);
             lock (Stub.State)
-            {
-                var staff = Stub.State.AddAccount("s" + Guid.NewGuid().ToString("N").Substring(0, 10), "pass123", 2, 4);
-                staff.Enterprise = enterprise;
                 staff.DomainEnabled = domainEnabled;
-                return staff;
-            }
+            return staff;
         }
 
         private static async Task<List<DomainInfo>> ListDomainsAsync() =>

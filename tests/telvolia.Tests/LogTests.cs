@@ -30,12 +30,7 @@ namespace telvolia.Tests
         public async Task EnterpriseSeesItsStaffByUserNameAndStaffSeesOnlyItself()
         {
             var enterprise = await Stub.NewAccountAsync(2);
-            Account staff;
-            lock (Stub.State)
-            {
-                staff = Stub.State.AddAccount(enterprise.Username + "s", "pass123", 2, 4);
-                staff.Enterprise = enterprise;
-            }
+            var staff = Stub.NewStaff(enterprise);
             await Stub.LoginAsync(staff.Username, "pass123");
             var own = await LogSrv.GetActionLogAsync(MemberActionType.All, LogLevel.All, "", enterprise.Username, 1, 10);
             Assert.Equal(new[] { staff.Username }, own.Datas.Select(l => l.Username).Distinct());

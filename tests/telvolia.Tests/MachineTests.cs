@@ -1,5 +1,4 @@
 using ApiServer;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -100,12 +99,7 @@ namespace telvolia.Tests
         public async Task AnAssignedMachineAppearsInTheStaffList()
         {
             var enterprise = await Stub.NewAccountAsync(2);
-            Account staff;
-            lock (Stub.State)
-            {
-                staff = Stub.State.AddAccount("s" + Guid.NewGuid().ToString("N").Substring(0, 10), "pass123", 2, 4);
-                staff.Enterprise = enterprise;
-            }
+            var staff = Stub.NewStaff(enterprise);
             var machine = Add(enterprise, "客服机", 10);
             Add(enterprise, "财务机", 10);
 

@@ -73,6 +73,7 @@ namespace telvolia.Tests
         public async Task CheckRunLogsTargetNotReachedAndTheStatsCountIt()
         {
             var task = await NewTaskAsync();
+            var owner = Settings.Default.Username;
             var reply = await MonitorSrv.MonitorAgentTestAsync(new MonitorAgentTestReq { TaskNo = task.TaskNo });
             Assert.False(reply.IsSuccess);
 
@@ -90,16 +91,9 @@ namespace telvolia.Tests
             await Stub.NewAccountAsync(2);
             var ex = await Assert.ThrowsAsync<ApiException>(() => MonitorSrv.MonitorLogDetailAsync(log.LogSn));
             Assert.Equal(404, ex.StatusCode);
-        }
 
-        [Fact]
-        public async Task DeletingATasksLogsEmptiesThem()
-        {
-            var task = await NewTaskAsync();
-            await MonitorSrv.MonitorAgentTestAsync(new MonitorAgentTestReq { TaskNo = task.TaskNo });
-            await MonitorSrv.MonitorAgentTestAsync(new MonitorAgentTestReq { TaskNo = task.TaskNo });
-            Assert.Equal(2, (await LogsAsync(task.TaskNo)).Total);
-
+            // Its owner deletes the task's logs, and the stats and last check go with them.
+            await Stub.LoginAsync(owner, "pass123");
             await MonitorSrv.MonitorLogDeleteAsync(task.TaskNo);
             Assert.Equal(0, (await LogsAsync(task.TaskNo)).Total);
             Assert.Equal(0, (await MonitorSrv.MonitorStatsAsync(new MonitorStatsReq { TaskNo = task.TaskNo })).CheckCount);

@@ -1,6 +1,7 @@
 using OtpNet;
 using System.Threading.Tasks;
 using telvolia.Constants;
+using telvolia.Properties;
 using telvolia.Services;
 using telvolia.Services.Models;
 using Xunit;
@@ -44,22 +45,30 @@ namespace telvolia.Tests
         }
 
         [Fact]
-        public async Task SavedLoginLockLocksSignInAfterTheSetFailures()
+        public async Task SavedLoginLockLocksSignInAfterTheSetFailuresAndThePinUnlocksIt()
         {
             var account = await Stub.NewAccountAsync();
             // PIN unlock needs a PIN of 4-8 digits.
             await Assert.ThrowsAsync<ApiException>(() => SecuritySrv.SaveLoginLockAsync(true, 2, 2, 1, "12"));
-            await SecuritySrv.SaveLoginLockAsync(true, 2, 1, 3, "");
+            await SecuritySrv.SaveLoginLockAsync(true, 2, 2, 1, "2468");
             Assert.Equal(2, (await SecuritySrv.GetLoginLockListAsync()).FailCount);
 
             await Assert.ThrowsAsync<ApiException>(() => Stub.LoginAsync(account.Username, "wrong"));
             var locked = await Assert.ThrowsAsync<LoginErrorException>(() => Stub.LoginAsync(account.Username, "wrong"));
             Assert.True(locked.LoginError.IsLocked);
-            Assert.Equal(1, locked.LoginError.UnlockMode);
+            Assert.Equal(2, locked.LoginError.UnlockMode);
+            // The right password does not pass a lock.
+            await Assert.ThrowsAsync<LoginErrorException>(() => Stub.LoginAsync(account.Username, "pass123"));
+
+            await Assert.ThrowsAsync<ApiException>(() => UserSrv.LoginPinAsync(account.Username, "0000"));
+            Settings.Default.SessionKey = "";
+            await UserSrv.LoginPinAsync(account.Username, "2468");
+            Assert.False(string.IsNullOrEmpty(Settings.Default.SessionKey));
+            Assert.Equal(account.Username, Settings.Default.Username);
         }
 
         [Fact]
-        public async Task OneTimeCodesVerifiedAndEnabledHereAreAskedAtSignIn()
+        public async Task OneTimeCodeVerifiedAndEnabledHereIsAskedAtSignInAndSignsIn()
         {
             var account = await Stub.NewAccountAsync();
             var secret = (await SecuritySrv.GetOtpAsync()).OtpSecret;
@@ -75,6 +84,11 @@ namespace telvolia.Tests
 
             var ex = await Assert.ThrowsAsync<LoginErrorException>(() => Stub.LoginAsync(account.Username, "pass123"));
             Assert.True(ex.LoginError.OtpRequired);
+            await Assert.ThrowsAsync<ApiException>(() => UserSrv.LoginOtpAsync(account.Username, "000000x"));
+
+            Settings.Default.SessionKey = "";
+            await UserSrv.LoginOtpAsync(account.Username, new Totp(Base32Encoding.ToBytes(secret)).ComputeTotp());
+            Assert.False(string.IsNullOrEmpty(Settings.Default.SessionKey));
         }
 
         [Fact]
@@ -97,12 +111,7 @@ namespace telvolia.Tests
             Assert.Equal(403, (await Assert.ThrowsAsync<ApiException>(() => SecuritySrv.GetLoginLockEmployeeAsync())).StatusCode);
 
             var enterprise = await Stub.NewAccountAsync(2);
-            ApiServer.Account staff;
-            lock (Stub.State)
-            {
-                staff = Stub.State.AddAccount(enterprise.Username + "s", "staff123", 2, 4);
-                staff.Enterprise = enterprise;
-            }
+            var staff = Stub.NewStaff(enterprise);
             await SecuritySrv.SaveLoginLockEmployeeAsync(new SecurityLoginLockEmployeeUpdateReq { IsEnabled = true, FailCount = 1, UnlockMode = 2, LockHours = 1, Pin = "2468" });
 
             var locked = await Assert.ThrowsAsync<LoginErrorException>(() => Stub.LoginAsync(staff.Username, "wrong"));

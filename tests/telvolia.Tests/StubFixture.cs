@@ -52,6 +52,17 @@ namespace telvolia.Tests
             return account;
         }
 
+        /// <summary>A new staff member of the enterprise (named after it), password pass123, not signed in.</summary>
+        public static Account NewStaff(Account enterprise)
+        {
+            lock (State)
+            {
+                var staff = State.AddAccount(enterprise.Username + "s" + Guid.NewGuid().ToString("N").Substring(0, 4), "pass123", 2, 4);
+                staff.Enterprise = enterprise;
+                return staff;
+            }
+        }
+
         /// <summary>Deposits through WalletSrv, then settles it as only a test may.</summary>
         public static async Task PayAsync(decimal amount)
         {
