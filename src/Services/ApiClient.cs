@@ -32,8 +32,8 @@ namespace telvolia.Services
             using var resp = await _httpClient.SendAsync(request).ConfigureAwait(false);
             var result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-            // 字符串返回类型跳过 JSON 解析
-            if (typeof(T) == typeof(string))
+            // 字符串返回类型跳过 JSON 解析（仅成功时，错误仍走 HandleError）
+            if (typeof(T) == typeof(string) && resp.IsSuccessStatusCode)
                 return (T)(object)result;
 
             if (resp.IsSuccessStatusCode)

@@ -46,6 +46,16 @@ namespace telvolia.Tests
         }
 
         [Fact]
+        public async Task CustomerServiceLinkIsTheServersTextAndAnErrorStatusIsRaisedNotReturned()
+        {
+            _ = Stub.State;
+            Assert.EndsWith("/customerservice", await UserSrv.CustomerServiceUrlAsync());
+
+            var ex = await Assert.ThrowsAsync<ApiException>(() => ApiClient.GetAsync<string>("api/user/nosuch"));
+            Assert.Equal(404, ex.StatusCode);
+        }
+
+        [Fact]
         public async Task StaleSessionRaises401AndClearsTheSession()
         {
             await Stub.LoginAsync("basic", "basic123");
