@@ -1,3 +1,4 @@
+using telvolia.Helper;
 using telvolia.Services;
 using telvolia.Services.Models;
 using telvolia.Models;
@@ -29,6 +30,9 @@ namespace telvolia.Views.Contents
         List<AttendanceReportInfo> _reportList = new List<AttendanceReportInfo>();
         int _pageIndex = 1;
         int _totalPages = 1;
+        // Numbers each month load and log search, so only the latest answer is shown.
+        int _monthLoadNo;
+        int _logSearchNo;
 
         public EnterpriseAttendanceView()
         {
@@ -135,9 +139,11 @@ namespace telvolia.Views.Contents
 
         public async void LoadMonth(int year, int month)
         {
+            int loadNo = ++_monthLoadNo;
             try
             {
                 var data = await AttendanceSrv.GetAttendanceDashboardAsync(int.Parse(_currentDate.ToString("yyyyMM")));
+                if (loadNo != _monthLoadNo) return;
                 TxtMonth.Text = _currentDate.ToString("yyyy MMM") + " (所有时间均以GMT" + data.TimeZone + "显示)";
                 // Entries are keyed by calendar date only, and employees from several entries on
                 // the same date are merged into one list.
@@ -182,9 +188,13 @@ namespace telvolia.Views.Contents
                 // explicitly to show the new contents.
                 CalendarItems.Items.Refresh();
             }
+            catch (ApiException ex)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+            }
             catch
             {
-
+                DialogHelper.Error("系统异常");
             }
         }
 
@@ -223,6 +233,7 @@ namespace telvolia.Views.Contents
                     DpStart.SelectedDate = date;
                     DpEnd.SelectedDate = date;
 
+                    _pageIndex = 1;
                     await SearchAttendanceLogAsync();
                     // The search runs before switching tabs, so the record tab opens already
                     // filtered to that user and day.
@@ -241,6 +252,7 @@ namespace telvolia.Views.Contents
             // Only Enter triggers a search, not every keystroke.
             if (e.Key != Key.Return) return;
 
+            _pageIndex = 1;
             await SearchAttendanceLogAsync();
         }
 
@@ -271,10 +283,12 @@ namespace telvolia.Views.Contents
             // The page number is captured before the await because the paging handlers can change
             // _pageIndex while the request is running.
             int requestPageIndex = _pageIndex;
+            int searchNo = ++_logSearchNo;
 
             try
             {
                 var resp = await AttendanceSrv.GetAttendanceLogAsync(req);
+                if (searchNo != _logSearchNo) return;
                 var datas = resp.Datas;
                 int total = resp.Total;
 
@@ -286,9 +300,9 @@ namespace telvolia.Views.Contents
                 // so the clamp range 1..1 stays valid.
                 _totalPages = CalcTotalPages(total);
 
-                // The requested page is clamped to the new page count, because a narrower filter
-                // can return fewer pages. For example, asking for page 4 when only 2 pages come
-                // back shows page 2.
+                // The requested page is clamped to the new page count, because the records can
+                // shrink between requests (a filter change starts again at page 1). For example,
+                // asking for page 4 when only 2 pages come back shows page 2.
                 _pageIndex = Clamp(requestPageIndex, 1, _totalPages);
                 // This flag is raised around the programmatic text writes so the page box's key
                 // handler ignores them.
@@ -302,9 +316,13 @@ namespace telvolia.Views.Contents
 
                 UpdateAttendanceLogListMaxHeight();
             }
+            catch (ApiException ex)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+            }
             catch
             {
-
+                DialogHelper.Error("系统异常");
             }
         }
 
@@ -325,6 +343,7 @@ namespace telvolia.Views.Contents
             // Selection events fire while the constructor initialises the controls. These are
             // ignored until the first load has run.
             if (!_logLoaded) return;
+            _pageIndex = 1;
             await SearchAttendanceLogAsync();
         }
 
@@ -378,6 +397,7 @@ namespace telvolia.Views.Contents
 
         async void DateChanged(object sender, SelectionChangedEventArgs e)
         {
+            _pageIndex = 1;
             await SearchAttendanceLogAsync();
         }
 
@@ -493,9 +513,13 @@ namespace telvolia.Views.Contents
 
                 UpdateAttendanceReportListMaxHeight();
             }
+            catch (ApiException ex)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+            }
             catch
             {
-
+                DialogHelper.Error("系统异常");
             }
         }
 

@@ -34,6 +34,9 @@ namespace telvolia.Views.Contents
 
         private int _pageIndex = 1;
         private int _totalPages = 1;
+        // 请求序号：只显示最后一次月份加载和日志查询的结果
+        private int _monthLoadNo;
+        private int _logSearchNo;
 
         public StaffAttendanceView()
         {
@@ -117,10 +120,12 @@ namespace telvolia.Views.Contents
 
         public async void LoadMonth(int year, int month)
         {
+            int loadNo = ++_monthLoadNo;
             try
             {
                 //获取服务器数据
                 var resp = await AttendanceSrv.GetAttendanceDailyAsync(int.Parse(_currentDate.ToString("yyyyMM")));
+                if (loadNo != _monthLoadNo) return;
                 TxtMonth.Text = _currentDate.ToString("yyyy MMM") + $" (所有时间均以GMT{resp.TimeZone}显示)";
                 //处理
                 HandleAttendanceActionBtn(resp.ActionEnum);
@@ -148,8 +153,14 @@ namespace telvolia.Views.Contents
                 CalendarItems.ItemsSource = _daysList;
                 CalendarItems.Items.Refresh();
             }
+            catch (ApiException ex)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+            }
             catch
-            { }
+            {
+                DialogHelper.Error("系统异常");
+            }
         }
 
         private void PrevMonth_Click(object sender, RoutedEventArgs e)
@@ -176,8 +187,8 @@ namespace telvolia.Views.Contents
                 border.DataContext is DayModelItem dayModel)
             {
                 // Setting both pickers raises DateChanged twice, so extra searches run on top of
-                // the explicit one below. None of them reset _pageIndex, so the page number
-                // carries over from the previous range.
+                // the explicit one below. DateChanged starts the new range at page 1, and only the
+                // last search's answer is shown.
                 DpStart.SelectedDate = dayModel.Date;
                 DpEnd.SelectedDate = dayModel.Date;
 
@@ -313,9 +324,11 @@ namespace telvolia.Views.Contents
             // Captured before the await so the clamp below uses the page that was requested.
             // _pageIndex can be changed by another click while the call is in flight.
             int currentPageIndex = _pageIndex;
+            int searchNo = ++_logSearchNo;
             try
             {
                 var resp = await AttendanceSrv.GetAttendanceLogAsync(req);
+                if (searchNo != _logSearchNo) return;
                 List<AttendanceLogInfo> list = resp.Datas;
                 int totalCount = resp.Total;
                 AttendanceLogList.ItemsSource = list;
@@ -338,9 +351,13 @@ namespace telvolia.Views.Contents
 
                 UpdateAttendanceLogListMaxHeight();
             }
+            catch (ApiException ex)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
+            }
             catch
             {
-
+                DialogHelper.Error("系统异常");
             }
         }
 
@@ -403,6 +420,7 @@ namespace telvolia.Views.Contents
         // ================= 日期筛选 =================
         private async void DateChanged(object sender, SelectionChangedEventArgs e)
         {
+            _pageIndex = 1;
             await SearchAttendanceLogAsync();
         }
 
