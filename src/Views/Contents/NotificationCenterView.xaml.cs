@@ -28,10 +28,10 @@ namespace telvolia.Views.Contents
         private List<NotificationInfo> _all = new List<NotificationInfo>();
         private NotificationType _notifyType = NotificationType.All;
         /// <summary>
-        /// Stops overlapping loads when tab switches, paging clicks and mark-all-read arrive before
-        /// the previous request has finished.
+        /// Numbers each load, so when tab switches, paging clicks and mark-all-read arrive before
+        /// the previous request has finished, only the latest load's answer is shown.
         /// </summary>
-        private bool _notifyLoading = false;
+        private int _notifyLoadNo = 0;
 
         // 默认第一页 + 10条/页
         private int _pageIndex = 1;
@@ -58,10 +58,7 @@ namespace telvolia.Views.Contents
 
         private async Task LoadNotificationListAsync()
         {
-            // A call made during a load is dropped, not queued, so a page or tab change made then
-            // is fetched only on the next load.
-            if (_notifyLoading) return;
-            _notifyLoading = true;
+            int loadNo = ++_notifyLoadNo;
 
             // The page is snapshotted so the request and the clamp both use one value even if
             // _pageIndex moves while awaiting.
@@ -71,6 +68,7 @@ namespace telvolia.Views.Contents
             {
                 // 1. 调用接口：页码=_pageIndex，条数=10
                 var r = await NotificationSrv.GetNotificationListAsync(_notifyType, pageIndex, PageSize);
+                if (loadNo != _notifyLoadNo) return;
                 var list = r?.Datas ?? new List<NotificationInfo>();
 
                 // 2. 顶部数量角标：total/行数
@@ -100,21 +98,23 @@ namespace telvolia.Views.Contents
                 BtnNotifyNext.IsEnabled = _pageIndex < _totalPages;
 
             }
+            catch (ApiException apiEx)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(apiEx.StatusCode));
+            }
             catch
             {
-            }
-            finally
-            {
-                _notifyLoading = false;
+                DialogHelper.Error("系统异常");
             }
         }
         // 角标点击：全部/订单切换 Radio选中时触发
         private async void Tab_Checked(object sender, RoutedEventArgs e)
         {
             // Checked fires only on the button that became checked, so exactly one branch applies;
-            // the page index is kept across tab switches.
+            // each tab starts at page 1.
             if (TabAll.IsChecked.Value) _notifyType = NotificationType.All;
             else if (TabOrder.IsChecked.Value) _notifyType = NotificationType.Order;
+            _pageIndex = 1;
             await LoadNotificationListAsync();
         }
         // 全部已读按钮
@@ -125,8 +125,13 @@ namespace telvolia.Views.Contents
                 await NotificationSrv.NotificationReadAllAsync();
                 await LoadNotificationListAsync();
             }
+            catch (ApiException apiEx)
+            {
+                DialogHelper.Warning(ErrorHandling.ApiMessage(apiEx.StatusCode));
+            }
             catch
             {
+                DialogHelper.Error("系统异常");
             }
         }
         // 分页：计算总页数 向上取整
@@ -235,7 +240,7 @@ namespace telvolia.Views.Contents
                     // The notice is marked read locally only after the server call succeeds; on
                     // failure the dot stays and the details still open.
                     await NotificationSrv.NotificatonReadAsync(_notify.NotificationNo);
-                    _notify.IsRead = true;
+                    n.IsRead = true;
 
                     var view = System.Windows.Data.CollectionViewSource
                         .GetDefaultView(ItemsNotify.ItemsSource);
