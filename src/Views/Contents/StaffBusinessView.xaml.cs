@@ -45,6 +45,7 @@ namespace telvolia.Views.Contents
         private string _memoFilterMode = "all"; // all = 全部 / pinned = 标星 / tag = 标签过滤
         private bool _isMemoEditingTagMode = false; // 是否为关联标签模式
         private string _memoTagKeyword = "";
+        private int _memoSearchNo = 0; // 只显示最后一次备忘录查询的结果
 
         /// <summary>
         /// 加载
@@ -417,6 +418,7 @@ namespace telvolia.Views.Contents
 
                 // Only page 1 with up to 100 memos is requested. Memos beyond the first 100 are
                 // not shown.
+                int searchNo = ++_memoSearchNo;
                 var res = await NotepadSrv.GetNotepadListAsync(
                     keyword: keyword,
                     filterType: filterMode,
@@ -425,6 +427,7 @@ namespace telvolia.Views.Contents
                     pageIndex: 1,
                     pageSize: 100
                 );
+                if (searchNo != _memoSearchNo) return;
 
                 MemoList.Tag = _memoListType;
                 MemoList.ItemsSource = res.Datas;
@@ -462,6 +465,8 @@ namespace telvolia.Views.Contents
 
                 LstMemoTags.ItemsSource = filtered.ToList();
                 LstMemoTags.Items.Refresh();
+                // The reloaded list holds new objects, so an active tag filter is selected again.
+                LstMemoTags.SelectedItem = _memoFilterMode == "tag" ? filtered.FirstOrDefault(x => x.NotepadTagNo == _selectedMemoTagNo) : null;
 
                 // The overlay always shows the full, unfiltered master list, whatever is typed in
                 // the sidebar tag search box.
@@ -867,6 +872,8 @@ namespace telvolia.Views.Contents
             _memoListType = 0;
             _memoFilterMode = "tag";
             _selectedMemoTagNo = selectedTag.NotepadTagNo;
+            TabMyMemo.IsChecked = true;
+            TabSharedMemo.IsChecked = false;
 
             BtnMemoFilterAll.IsChecked = false;
             BtnMemoFilterPinned.IsChecked = false;

@@ -142,6 +142,7 @@ namespace telvolia.Views.Contents
 
         private async void BtnSearchCustomerEvent_Click(object sender, RoutedEventArgs e)
         {
+            _pageIndex = 1;
             await SearchCustomerEventAsync();
         }
 
@@ -198,10 +199,10 @@ namespace telvolia.Views.Contents
                 CustomerEvent.ItemsSource = resp.Datas;
                 CustomerEvent.Items.Refresh();
 
-                // The page may now be out of range, for example after a filter change left fewer
-                // rows. With 23 rows and PageSize 10 there are 3 pages, so a request for page 5 is
-                // shown as page 3. The rows already shown are still the ones the service returned
-                // for page 5.
+                // The page may now be out of range, for example after rows were removed since the
+                // last request (a new search starts at page 1). With 23 rows and PageSize 10 there
+                // are 3 pages, so a request for page 5 is shown as page 3. The rows already shown
+                // are still the ones the service returned for page 5.
                 _totalPages = CalcTotalPages(total);
                 _pageIndex = Clamp(pageIndex, 1, _totalPages);
 
@@ -527,6 +528,7 @@ namespace telvolia.Views.Contents
         private long _selectedMemoTagNo = 0;
         private string _memoTagKeyword = "";
         private bool _isMemoEditingTagMode = false;
+        private int _memoSearchNo = 0;
 
         /// <summary>
         /// Filter mode maps to the service code: all=0, pinned=1, no_tag=2, tag=3. The shared view
@@ -543,6 +545,7 @@ namespace telvolia.Views.Contents
                 else if (_memoFilterMode == "no_tag") filterType = 2;
                 else if (_memoFilterMode == "tag") filterType = 3;
 
+                int searchNo = ++_memoSearchNo;
                 var resp = await NotepadSrv.GetNotepadListAsync(
                     keyword,
                     filterType,
@@ -550,6 +553,7 @@ namespace telvolia.Views.Contents
                     _memoListType,
                     1,
                     100);
+                if (searchNo != _memoSearchNo) return;
 
                 MemoList.ItemsSource = resp.Datas;
                 MemoList.Items.Refresh();
@@ -588,6 +592,8 @@ namespace telvolia.Views.Contents
 
                 LstMemoTags.ItemsSource = filtered.ToList();
                 LstMemoTags.Items.Refresh();
+                // The reloaded list holds new objects, so an active tag filter is selected again.
+                LstMemoTags.SelectedItem = _memoFilterMode == "tag" ? filtered.FirstOrDefault(x => x.NotepadTagNo == _selectedMemoTagNo) : null;
 
                 MemoTagMasterList.ItemsSource = _memoTagMaster;
                 MemoTagMasterList.Items.Refresh();
@@ -604,7 +610,7 @@ namespace telvolia.Views.Contents
 
         /// <summary>
         /// Every keystroke starts a search. Responses can come back in a different order from the
-        /// keystrokes, and the last one to arrive sets the list.
+        /// keystrokes, and only the latest search's answer sets the list.
         /// </summary>
         private async void TxtMemoKeyword_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -1016,11 +1022,13 @@ namespace telvolia.Views.Contents
                 try
                 {
                     await NotepadSrv.NotepadTagDelete(tag.NotepadTagNo);
+                    _memoListType = 0;
                     _selectedMemoTagNo = 0;
                     _memoFilterMode = "all";
                     LstMemoTags.SelectedItem = null;
                     BtnMemoFilterAll.IsChecked = true;
                     BtnMemoFilterPinned.IsChecked = false;
+                    BtnMemoFilterShared.IsChecked = false;
                     BtnMemoFilterNoTag.IsChecked = false;
                     await SearchNotepadTagAsync();
                     await SearchNotepadAsync();
