@@ -170,6 +170,12 @@ public partial class StubState
         return key;
     }
 
+    public void EndSessions(Account account)
+    {
+        foreach (var key in Sessions.Where(s => s.Value == account).Select(s => s.Key).ToList())
+            Sessions.Remove(key);
+    }
+
     /// <summary>Writes the member action log that the logs screen lists.</summary>
     public void Log(Account account, MemberActionType type, string content, LogLevel level = LogLevel.Info)
     {

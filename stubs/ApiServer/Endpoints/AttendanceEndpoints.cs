@@ -76,7 +76,7 @@ public static partial class StubServer
             {
                 OffsetHours = StubState.OffsetHours,
                 TimeZone = StubState.TimeZone,
-                Datas = state.Staff(account).SelectMany(staff => state.Shifts(staff))
+                Datas = state.Employees(account).SelectMany(staff => state.Shifts(staff))
                     .Where(s => s.Day / 100 == year * 100 + month).GroupBy(s => s.Day).OrderBy(day => day.Key)
                     .Select(day => new AttendanceDashboardInfo
                     {
@@ -99,7 +99,7 @@ public static partial class StubServer
                 OffsetHours = StubState.OffsetHours,
                 TimeZone = StubState.TimeZone,
                 DaysInMonth = DateTime.DaysInMonth(year, month),
-                Datas = state.Staff(account).Select(staff =>
+                Datas = state.Employees(account).Select(staff =>
                 {
                     var days = state.Shifts(staff).Where(s => s.Day / 100 == year * 100 + month && s.End != null).GroupBy(s => s.Day)
                         .Select(day => new AttendanceDayInfo
@@ -174,9 +174,6 @@ public partial class StubState
             throw new StubError(400, "月份无效");
         return (year, month);
     }
-
-    /// <summary>The enterprise's staff members.</summary>
-    public IEnumerable<Account> Staff(Account enterprise) => Accounts.Where(a => a.Enterprise == enterprise);
 
     /// <summary>
     /// Records a punch if it follows the current state: 上班 after 下班 (or before any punch),

@@ -111,13 +111,13 @@ public static partial class StubServer
         {
             StubState.RequireEnterprise(account);
             state.ManagedMachine(account, req.MachineId);
-            return new MachineEmployeeResp { Datas = state.StaffOf(account).Select(ToEmployeeInfo).ToList() };
+            return new MachineEmployeeResp { Datas = state.Employees(account).Select(ToEmployeeInfo).ToList() };
         });
         app.Post<MachineBaseReq>(state, "/api/machine/employee/allocated", (account, req) =>
         {
             StubState.RequireEnterprise(account);
             var machine = state.ManagedMachine(account, req.MachineId);
-            return new MachineEmployeeAllocatedResp { Datas = state.StaffOf(account).Where(a => machine.EmployeeNos.Contains(a.MemberNo)).Select(ToEmployeeInfo).ToList() };
+            return new MachineEmployeeAllocatedResp { Datas = state.Employees(account).Where(a => machine.EmployeeNos.Contains(a.MemberNo)).Select(ToEmployeeInfo).ToList() };
         });
         app.Put<MachineEmployeeAssignToReq>(state, "/api/machine/employee/assignto", (account, req) =>
         {
@@ -282,8 +282,6 @@ GQIDAQAB
 
     public IEnumerable<Tag> TagsOf(Machine machine) => Tags.Where(t => machine.TagNos.Contains(t.TagNo));
 
-    public IEnumerable<Account> StaffOf(Account enterprise) => Accounts.Where(a => a.Enterprise == enterprise);
-
     public MachineInfo ToInfo(Machine machine) => new MachineInfo
     {
         MachineId = machine.MachineId,
@@ -406,7 +404,7 @@ GQIDAQAB
             throw new StubError(400, "请选择机器");
         machines.ForEach(RequireNotTerminated);
         var nos = (memberNos ?? new List<long>()).Distinct().ToList();
-        if (nos.Any(no => !StaffOf(account).Any(a => a.MemberNo == no)))
+        if (nos.Any(no => !Employees(account).Any(a => a.MemberNo == no)))
             throw new StubError(400, "员工不存在");
         foreach (var machine in machines)
         {

@@ -174,7 +174,7 @@ public static partial class StubServer
             var rule = StubState.CheckLoginLock(req.IsEnabled, req.FailCount, req.UnlockMode, req.LockHours, req.Pin);
             account.Security.EmployeeLoginLock = rule;
             // Sign-in reads each staff member's own lock, so the rule is written onto every staff member.
-            foreach (var staff in state.Accounts.Where(a => a.Enterprise == account))
+            foreach (var staff in state.Employees(account))
                 StubState.ApplyLoginLock(staff, rule);
             state.Log(account, MemberActionType.SecuritySetting, req.IsEnabled ? $"开启员工登录锁定：失败 {req.FailCount} 次锁定" : "关闭员工登录锁定");
             return null;
@@ -295,8 +295,7 @@ public partial class StubState
         if (newMd5 == account.PasswordMd5)
             throw new StubError(400, "新密码不能与原密码相同");
         account.PasswordMd5 = newMd5;
-        foreach (var key in Sessions.Where(s => s.Value == account).Select(s => s.Key).ToList())
-            Sessions.Remove(key);
+        EndSessions(account);
         Log(account, MemberActionType.SecuritySetting, "修改登录密码");
         return null;
     }

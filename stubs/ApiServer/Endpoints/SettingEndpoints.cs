@@ -118,14 +118,14 @@ public static partial class StubServer
         app.Post<EmployeeMachinesReq>(state, "/api/employee/machines", (account, req) =>
         {
             state.RequireEmployee(account, req.MemberNo);
-            return new EmployeeMachinesResp { Datas = state.Machines.Where(m => m.Owner == account).Select(state.ToInfo).ToList() };
+            return new EmployeeMachinesResp { Datas = state.MachinesOf(account).Select(state.ToInfo).ToList() };
         });
         app.Post<EmployeeMachinesAllocatedReq>(state, "/api/employee/machines/allocated", (account, req) =>
         {
             var employee = state.RequireEmployee(account, req.MemberNo);
             return new EmployeeMachinesAllocatedResp
             {
-                Datas = state.Machines.Where(m => m.Owner == account && m.EmployeeNos.Contains(employee.MemberNo)).Select(state.ToInfo).ToList()
+                Datas = state.MachinesOf(employee).Select(state.ToInfo).ToList()
             };
         });
         app.Put<EmployeeMachinesUpdateReq>(state, "/api/employee/machines/update", (account, req) =>
@@ -305,15 +305,14 @@ public partial class StubState
     {
         employee.Status = status;
         if (status != 1)
-            foreach (var key in Sessions.Where(s => s.Value == employee).Select(s => s.Key).ToList())
-                Sessions.Remove(key);
+            EndSessions(employee);
     }
 
     /// <summary>Each employee gets exactly the given machines of the enterprise.</summary>
     public void AllocateMachines(Account account, List<Account> employees, List<string> machineIds)
     {
         var ids = machineIds ?? new List<string>();
-        var owned = Machines.Where(m => m.Owner == account).ToList();
+        var owned = MachinesOf(account).ToList();
         if (ids.Any(id => owned.All(m => m.MachineId != id)))
             throw new StubError(404, "机器不存在");
         foreach (var machine in owned)
