@@ -163,17 +163,27 @@ namespace telvolia.Views.Contents
             return null;
         }
 
-        private void Connect(MachineInfo machine)
+        /// <summary>
+        /// Stores the machine for MainView's RDP tab; a machine that is not running is refused.
+        /// StaffDeviceView connects through it too.
+        /// </summary>
+        internal static bool PrepareRdp(MachineInfo machine)
         {
             if (machine.Status != (int)MachineStatus.Running)
             {
                 DialogHelper.Warning($"机器{((MachineStatus)machine.Status).GetDescription()}，无法连接");
-                return;
+                return false;
             }
             // MainView opens the RDP tab for the id stored here.
             Settings.Default.RDPMachineId = machine.MachineId;
             Settings.Default.Save();
-            MenuChanged?.Invoke(MenuType.RDP);
+            return true;
+        }
+
+        private void Connect(MachineInfo machine)
+        {
+            if (PrepareRdp(machine))
+                MenuChanged?.Invoke(MenuType.RDP);
         }
 
         private void BtnConnect_Click(object sender, RoutedEventArgs e)

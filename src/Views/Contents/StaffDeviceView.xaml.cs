@@ -1,6 +1,5 @@
 using telvolia.Constants;
 using telvolia.Helper;
-using telvolia.Properties;
 using telvolia.Services;
 using telvolia.Services.Models;
 using System;
@@ -70,15 +69,8 @@ namespace telvolia.Views.Contents
 
         private void Connect(MachineInfo machine)
         {
-            if (machine.Status != (int)MachineStatus.Running)
-            {
-                DialogHelper.Warning($"机器{((MachineStatus)machine.Status).GetDescription()}，无法连接");
-                return;
-            }
-            // MainView opens the RDP tab for the id stored here.
-            Settings.Default.RDPMachineId = machine.MachineId;
-            Settings.Default.Save();
-            MenuChanged?.Invoke(MenuType.RDP);
+            if (BasicDeviceView.PrepareRdp(machine))
+                MenuChanged?.Invoke(MenuType.RDP);
         }
 
         private void BtnConnect_Click(object sender, RoutedEventArgs e)
