@@ -77,7 +77,6 @@ namespace telvolia.Views.Contents
         public void DisconnectSilently()
         {
             Client.Disconnect();
-            RdpConnState.MarkDisconnected(MachineId);
         }
 
         private void Client_Disconnected(object sender, EventArgs e)
