@@ -12,12 +12,6 @@ namespace telvolia.Tests
 {
     public class MachineTests
     {
-        private static Machine Add(Account owner, string name, int days)
-        {
-            lock (Stub.State)
-                return Stub.State.AddMachine(owner, name, Stub.State.PveMenu[0], PaymentType.Month, StubState.Now() + days * 86400000L);
-        }
-
         private static async Task<int> StatusOf(Machine machine) =>
             (await MachineSrv.GetMyMachinesAsync()).Datas.Single(m => m.MachineId == machine.MachineId).Status;
 
@@ -26,8 +20,8 @@ namespace telvolia.Tests
         {
             var account = await Stub.NewAccountAsync();
             for (var i = 1; i <= 3; i++)
-                Add(account, "办公机-" + i, 10);
-            Add(account, "测试机", 10);
+                Stub.AddMachine(account, "办公机-" + i, 10);
+            Stub.AddMachine(account, "测试机", 10);
 
             var page = await MachineSrv.GetMyMachinesAsync(new MachineListReq { SearchText = "办公", PageIndex = 2, PageSize = 2 });
             Assert.Equal(3, page.Total);
@@ -38,8 +32,8 @@ namespace telvolia.Tests
         public async Task CommandsMoveTheStatusAndABatchRunsOnAllOrNone()
         {
             var account = await Stub.NewAccountAsync(2);
-            var first = Add(account, "一号", 10);
-            var second = Add(account, "二号", 10);
+            var first = Stub.AddMachine(account, "一号", 10);
+            var second = Stub.AddMachine(account, "二号", 10);
 
             await MachineSrv.MachineShutdownAsync(first.MachineId);
             Assert.Equal((int)MachineStatus.Closed, await StatusOf(first));
@@ -80,7 +74,7 @@ namespace telvolia.Tests
         public async Task AnExpiredMachineIsRefusedUntilRenewed()
         {
             var account = await Stub.NewAccountAsync();
-            var machine = Add(account, "过期机", -1);
+            var machine = Stub.AddMachine(account, "过期机", -1);
             Assert.Equal((int)MachineStatus.Expired, await StatusOf(machine));
 
             var ex = await Assert.ThrowsAsync<ApiException>(() => MachineSrv.MachineRebootAsync(machine.MachineId));
@@ -100,8 +94,8 @@ namespace telvolia.Tests
         {
             var enterprise = await Stub.NewAccountAsync(2);
             var staff = Stub.NewStaff(enterprise);
-            var machine = Add(enterprise, "客服机", 10);
-            Add(enterprise, "财务机", 10);
+            var machine = Stub.AddMachine(enterprise, "客服机", 10);
+            Stub.AddMachine(enterprise, "财务机", 10);
 
             var choices = await MachineSrv.MachineEmployeeAsync(machine.MachineId);
             Assert.Equal(staff.MemberNo, choices.Datas.Single().MemberNo);
@@ -118,8 +112,8 @@ namespace telvolia.Tests
         public async Task AccessAnswersThePlainPasswordOfTheStoredMachineAndRefusesOthers()
         {
             var account = await Stub.NewAccountAsync();
-            var machine = Add(account, "远程机", 10);
-            var expired = Add(account, "过期机", -1);
+            var machine = Stub.AddMachine(account, "远程机", 10);
+            var expired = Stub.AddMachine(account, "过期机", -1);
             await MachineSrv.MachinePasswordAsync(machine.MachineId, "Remote#2026");
 
             Settings.Default.RDPMachineId = machine.MachineId;

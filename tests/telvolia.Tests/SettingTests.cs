@@ -82,13 +82,8 @@ namespace telvolia.Tests
             var enterprise = await Stub.NewAccountAsync(2);
             var first = await CreateEmployeeAsync("pw", "a");
             var second = await CreateEmployeeAsync("pw", "b");
-            Machine m1, m2;
-            lock (Stub.State)
-            {
-                var expire = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeMilliseconds();
-                m1 = Stub.State.AddMachine(enterprise, "m1", Stub.State.PveMenu[0], PaymentType.Month, expire);
-                m2 = Stub.State.AddMachine(enterprise, "m2", Stub.State.PveMenu[0], PaymentType.Month, expire);
-            }
+            var m1 = Stub.AddMachine(enterprise, "m1", 30);
+            var m2 = Stub.AddMachine(enterprise, "m2", 30);
             await EmployeeSrv.EmployeeMachinesUpdateAsync(first, new List<string> { m1.MachineId });
             await EmployeeSrv.EmployeeMachinesBatchUpdateAsync(new List<long> { first, second }, new List<string> { m2.MachineId });
 

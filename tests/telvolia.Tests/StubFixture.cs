@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Properties;
 using telvolia.Services;
 using Xunit;
@@ -61,6 +62,13 @@ namespace telvolia.Tests
                 staff.Enterprise = enterprise;
                 return staff;
             }
+        }
+
+        /// <summary>A monthly machine of the owner that expires in the given days (negative: expired).</summary>
+        public static Machine AddMachine(Account owner, string name, int days)
+        {
+            lock (State)
+                return State.AddMachine(owner, name, State.PveMenu[0], PaymentType.Month, StubState.Now() + days * 86400000L);
         }
 
         /// <summary>Deposits through WalletSrv, then settles it as only a test may.</summary>
