@@ -71,13 +71,11 @@ namespace telvolia.Services
         public      static async Task                                   MachineBuyAsync(MachineBuyReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/buy",req);
+            await ApiClient.PostAsync<object>("/api/machine/buy", req);
             // After a purchase the wallet balance is fetched again, because buying changes it.
             // This runs only after the buy call has completed, so the refreshed value reflects the
             // purchase.
             await WalletSrv.GetBalanceAsync();
-            return;
         }
 
         public      static async Task<MachineRecentResp>                MachineRecentAsync()
@@ -114,9 +112,7 @@ namespace telvolia.Services
                                                                              MachineId                          = id,
                                                                              Tags                               = tags,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/tags/update",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/tags/update", req);
         }
 
         public      static async Task                                   MachineRenameAsync(string id, string name)
@@ -126,9 +122,7 @@ namespace telvolia.Services
                                                                              MachineId                          = id,
                                                                              MachineName                        = name
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/rename",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/rename", req);
         }
 
         /// <summary>
@@ -143,9 +137,7 @@ namespace telvolia.Services
                                                                              OldPassword                        = "fakeOldPwd", //dummy value to fill the check
                                                                              NewPassword                        = newPwd,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/password",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/password", req);
         }
 
         public      static async Task                                   MachineRebootAsync(string id)
@@ -155,9 +147,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineId                          = id,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/reboot",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/reboot", req);
         }
 
         /// <summary>
@@ -171,9 +161,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineIds                         = ids,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/reboot/batch",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/reboot/batch", req);
         }
 
         public      static async Task                                   MachineShutdownAsync(string id)
@@ -183,9 +171,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineId                          = id,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/shutdown",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/shutdown", req);
         }
 
         public      static async Task                                   MachineShutdownBatchAsync(List<string> ids)
@@ -195,9 +181,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineIds                         = ids,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/shutdown/batch",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/shutdown/batch", req);
         }
 
         public      static async Task                                   MachineRestoreAsync(string id)
@@ -207,9 +191,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineId                          = id,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/restore",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/restore", req);
         }
 
         public      static async Task                                   MachineRestoreBatchAsync(List<string> ids)
@@ -219,9 +201,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineIds                         = ids,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/restore/batch",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/restore/batch", req);
         }
 
         /// <summary>
@@ -235,9 +215,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineId                          = id,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/terminate",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/terminate", req);
         }
 
         public      static async Task                                   MachineTerminateBatchAsync(List<string> ids)
@@ -247,9 +225,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineIds                         = ids,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/machine/terminate/batch",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/machine/terminate/batch", req);
         }
 
         /// <summary>
@@ -264,9 +240,7 @@ namespace telvolia.Services
                                                                              MachineId                          = id,
                                                                              AutoRenewal                        = autoRenewal
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/autorenewal",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/autorenewal", req);
         }
         public      static async Task<MachineEmployeeResp>              MachineEmployeeAsync(string id)
         {
@@ -305,9 +279,7 @@ namespace telvolia.Services
                                                                              MachineId                          = id,
                                                                              MemberNos                          = nos,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/employee/assignto",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/employee/assignto", req);
         }
 
         public      static async Task                                   MachineEmployeeAssignToBatchAsync(List<string> ids, List<long> nos)
@@ -317,9 +289,7 @@ namespace telvolia.Services
                                                                              MachineIds                         = ids,
                                                                              MemberNos                          = nos,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/employee/assignto/batch",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/employee/assignto/batch", req);
         }
 
         public      static async Task<MachineMonitorResp>               MachineMonitorAsync(string id)
@@ -346,9 +316,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              MachineId                          = id,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/machine/renewal",req);
-            return;
+            await ApiClient.PutAsync<object>("/api/machine/renewal", req);
         }
 
         /// <summary>

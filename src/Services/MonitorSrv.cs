@@ -35,13 +35,10 @@ namespace telvolia.Services
                                                                              NodeId     = nodeId,
                                                                              ProxyNo    = proxyNo
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/monitor/group/add", req);
+            await ApiClient.PostAsync<object>("/api/monitor/group/add", req);
             // Adding a group is followed by a balance refresh, because creating it changes the
             // wallet balance.
             await WalletSrv.GetBalanceAsync();          
-
-            return;
         }
 
         /// <summary>
@@ -51,9 +48,7 @@ namespace telvolia.Services
         public static async Task MonitorGroupUpdateAsync(MonitorGroupUpdateReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/monitor/group/update", req);
-            return;
+            await ApiClient.PutAsync<object>("/api/monitor/group/update", req);
         }
 
         /// <summary>
@@ -62,26 +57,19 @@ namespace telvolia.Services
         public static async Task MonitorGroupDeleteAsync(MonitorGroupDeleteReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .DeleteAsync<object>("/api/monitor/v2/group/delete", req);
-            return;
+            await ApiClient.DeleteAsync<object>("/api/monitor/v2/group/delete", req);
         }
 
         public static async Task MonitorTaskAddAsync(MonitorTaskAddReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/monitor/v2/task/add", req);
-            return;
+            await ApiClient.PostAsync<object>("/api/monitor/v2/task/add", req);
         }
 
         public static async Task MonitorTaskUpdateAsync(MonitorTaskUpdateReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/monitor/v2/task/update", req);
-            return;
-
+            await ApiClient.PutAsync<object>("/api/monitor/v2/task/update", req);
         }
 
         public static async Task<MonitorTaskListResp> MonitorTaskListAsync()
@@ -116,9 +104,7 @@ namespace telvolia.Services
                                                                              SessionKey = Properties.Settings.Default.SessionKey,
                                                                              TaskNo     = no
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .DeleteAsync<object>("/api/monitor/v2/task/delete", req);
-            return;
+            await ApiClient.DeleteAsync<object>("/api/monitor/v2/task/delete", req);
         }
 
         /// <summary>
@@ -127,10 +113,7 @@ namespace telvolia.Services
         public static async Task MonitorTaskStatusUpdateAsync(MonitorTaskStatusUpdateReq req)
         {
             req.SessionKey                                              = Properties.Settings.Default.SessionKey;
-            var resp                                                    = await ApiClient
-                                                                         .PutAsync<object>("/api/monitor/task/status/update", req);
-            return;
-
+            await ApiClient.PutAsync<object>("/api/monitor/task/status/update", req);
         }
 
         public static async Task<MonitorLogResp> MonitorLogAsync(MonitorLogReq req)
@@ -206,10 +189,7 @@ namespace telvolia.Services
                                                                              SessionKey = Properties.Settings.Default.SessionKey,
                                                                              TaskNo     = taskNo
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .DeleteAsync<object>("/api/monitor/log/delete", req);
-            return;
-
+            await ApiClient.DeleteAsync<object>("/api/monitor/log/delete", req);
         }
 
         public static async Task<MonitorConnectionsResp> MonitorConnectionsAsync(MonitorConnectionsReq req)

@@ -48,10 +48,7 @@ namespace telvolia.Services
                                                                             IsEdited      = isEdited,
                                                                             NotepadTagNos = notepadTagNos
                                                                          };
-            var resp                                                   = await ApiClient
-                                                                        .PostAsync<object>("/api/notepad/add", req);
-
-            return;
+            await ApiClient.PostAsync<object>("/api/notepad/add", req);
         }
 
         /// <summary>
@@ -71,10 +68,7 @@ namespace telvolia.Services
                                                                             IsEdited      = isEdited,
                                                                             NotepadTagNos = notepadTagNos
                                                                          };
-            var resp                                                   = await ApiClient
-                                                                        .PutAsync<object>("/api/notepad/update", req);
-
-            return;
+            await ApiClient.PutAsync<object>("/api/notepad/update", req);
         }
 
         public static async Task NotepadDelete(long no)
@@ -84,10 +78,7 @@ namespace telvolia.Services
                                                                             SessionKey = Properties.Settings.Default.SessionKey,
                                                                             NotepadNo  = no
                                                                          };
-            var resp                                                   = await ApiClient
-                                                                        .DeleteAsync<object>("/api/notepad/delete", req);
-
-            return;
+            await ApiClient.DeleteAsync<object>("/api/notepad/delete", req);
         }
 
         #endregion
@@ -113,10 +104,7 @@ namespace telvolia.Services
                                                                             SessionKey = Properties.Settings.Default.SessionKey,
                                                                             TagName    = tagName
                                                                          };
-            var resp                                                   = await ApiClient
-                                                                        .PostAsync<object>("/api/notepad/tag/add", req);
-
-            return;
+            await ApiClient.PostAsync<object>("/api/notepad/tag/add", req);
         }
 
         /// <summary>
@@ -130,10 +118,7 @@ namespace telvolia.Services
                                                                             SessionKey   = Properties.Settings.Default.SessionKey,
                                                                             NotepadTagNo = no
                                                                          };
-            var resp                                                   = await ApiClient
-                                                                        .DeleteAsync<object>("/api/notepad/tag/delete", req);
-
-            return;
+            await ApiClient.DeleteAsync<object>("/api/notepad/tag/delete", req);
         }
         #endregion
     }

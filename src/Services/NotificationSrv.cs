@@ -33,9 +33,7 @@ namespace telvolia.Services
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                              NotificationNo                     = no,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/notification/read",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/notification/read", req);
         }
 
         /// <summary>
@@ -46,9 +44,7 @@ namespace telvolia.Services
             var req                                                     = new BaseReq {
                                                                              SessionKey                         = Properties.Settings.Default.SessionKey,
                                                                           };
-            var resp                                                    = await ApiClient
-                                                                         .PostAsync<object>("/api/notification/readall",req);
-            return;
+            await ApiClient.PostAsync<object>("/api/notification/readall", req);
         }
     }
 }

@@ -135,7 +135,7 @@ namespace telvolia.Services
         public static async Task<string> CustomerServiceUrlAsync()
         {
             // The path has no leading slash, unlike the other endpoints.
-            var res = await ApiClient.GetAsync<string>($"api/user/customerservice");
+            var res = await ApiClient.GetAsync<string>("api/user/customerservice");
             return res;
         }
     }
