@@ -88,10 +88,10 @@ namespace telvolia.Views
 
             switch (role)
             {
-                case 1:
+                case (int)UserRole.UserRole_Basic:
                     tagFile = "basic_tag.png";
                     break;
-                case 2:
+                case (int)UserRole.UserRole_Operator:
                     if (Settings.Default.AttendanceEnabled)
                         BtnAttendance.Visibility = Visibility.Visible;
                     if (Settings.Default.MonitorEnabled)
@@ -104,11 +104,11 @@ namespace telvolia.Views
                         BtnBanner.Visibility = Visibility.Visible;
                     tagFile = "enter_tag.png";
                     break;
-                case 3:
+                case (int)UserRole.UserRole_Flagship:
                     tagFile = "flagship_tag.png";
                     break;
                 // Role 4 hides the balance and the wallet button.
-                case 4:
+                case (int)UserRole.UserRole_Staff:
                     TxtBalance.Visibility = Visibility.Hidden;
                     BtnWalletBill.Visibility = Visibility.Hidden;
                     if (Settings.Default.AttendanceEnabled)
@@ -124,8 +124,8 @@ namespace telvolia.Views
                     break;
             }
 
-            var 标签路径 = new Uri("pack://application:,,,/Assets/Images/" + tagFile, UriKind.Absolute);
-            ImgRoleTag.Source = new BitmapImage(标签路径);
+            var tagUri = new Uri("pack://application:,,,/Assets/Images/" + tagFile, UriKind.Absolute);
+            ImgRoleTag.Source = new BitmapImage(tagUri);
 
             // The customer-service button is shown only outside the develop environment. A missing
             // setting counts as develop.
@@ -187,9 +187,9 @@ namespace telvolia.Views
         {
             switch (Settings.Default.AccountRole)
             {
-                case 2:
+                case (int)UserRole.UserRole_Operator:
                     return new EnterpriseDeviceView();
-                case 4:
+                case (int)UserRole.UserRole_Staff:
                     return new StaffDeviceView();
                 default:
                     return new BasicDeviceView();
@@ -198,14 +198,14 @@ namespace telvolia.Views
 
         private UserControl CreateSettingView()
         {
-            if (Settings.Default.AccountRole == 2)
+            if (Settings.Default.AccountRole == (int)UserRole.UserRole_Operator)
                 return new EnterpriseSettingView();
             return new SettingView();
         }
 
         private UserControl CreateSafeManageView()
         {
-            if (Settings.Default.AccountRole == 2)
+            if (Settings.Default.AccountRole == (int)UserRole.UserRole_Operator)
                 return new EnterpriseSafeManageView();
             return new SafeManageView();
         }
@@ -217,9 +217,9 @@ namespace telvolia.Views
         {
             switch (Settings.Default.AccountRole)
             {
-                case 2:
+                case (int)UserRole.UserRole_Operator:
                     return new EnterpriseAttendanceView();
-                case 4:
+                case (int)UserRole.UserRole_Staff:
                     return new StaffAttendanceView();
                 default:
                     return new StaffAttendanceView();
@@ -230,9 +230,9 @@ namespace telvolia.Views
         {
             switch (Settings.Default.AccountRole)
             {
-                case 2:
+                case (int)UserRole.UserRole_Operator:
                     return new EnterpriseBusinessView();
-                case 4:
+                case (int)UserRole.UserRole_Staff:
                     return new StaffBusinessView();
                 default:
                     return new StaffBusinessView();
@@ -243,9 +243,9 @@ namespace telvolia.Views
         {
             switch (Settings.Default.AccountRole)
             {
-                case 2:
+                case (int)UserRole.UserRole_Operator:
                     return new EnterpriseDomainView();
-                case 4:
+                case (int)UserRole.UserRole_Staff:
                     return new StaffDomainView();
                 default:
                     return new StaffDomainView();
@@ -345,10 +345,10 @@ namespace telvolia.Views
                 source.MenuChanged -= View_MenuChanged;
                 source.MenuChanged += View_MenuChanged;
             }
-            if (view is IPasswordChangeSource source2)
+            if (view is IPasswordChangeSource passwordSource)
             {
-                source2.PasswordChanged -= OnPasswordChanged;
-                source2.PasswordChanged += OnPasswordChanged;
+                passwordSource.PasswordChanged -= OnPasswordChanged;
+                passwordSource.PasswordChanged += OnPasswordChanged;
             }
 
             // Showing a normal page leaves the RDP views in RdpPresenter; they are only hidden, so
@@ -441,7 +441,7 @@ namespace telvolia.Views
                 // Only machines with Status 1 are listed. A null response is treated as an empty
                 // list.
                 var items = (res?.Datas ?? new List<MachineInfo>())
-                    .Where(x => x.Status == 1)
+                    .Where(x => x.Status == (int)MachineStatus.Running)
                     .Select(x =>
                     {
                         var connected = telvolia.Helper.RdpConnState.IsConnected(x.MachineId);
@@ -729,7 +729,7 @@ namespace telvolia.Views
             if (string.IsNullOrWhiteSpace(machineId) || rdpView == null)
                 return;
 
-            var window = Window.GetWindow(rdpView) ?? Window.GetWindow(this) ?? (System.Windows.Application.Current?.MainWindow as Window);
+            var window = Window.GetWindow(rdpView) ?? Window.GetWindow(this) ?? System.Windows.Application.Current?.MainWindow;
             if (window == null)
                 return;
 
@@ -804,7 +804,7 @@ namespace telvolia.Views
             try { RdpPresenter.Children.Remove(rdpView); } catch { }
 
             var title = _rdpTabTitles.TryGetValue(machineId, out var name) && !string.IsNullOrWhiteSpace(name) ? name : machineId;
-            var owner = Window.GetWindow(this) ?? (System.Windows.Application.Current?.MainWindow as Window);
+            var owner = Window.GetWindow(this) ?? System.Windows.Application.Current?.MainWindow;
             // Each new detached window is shifted 36 px further down and right, repeating every 8
             // windows. For example, index 9 gives 36 * (9 % 8) = 36.
             var idx = _detachedWindowOffsetIndex++;
