@@ -69,10 +69,10 @@ namespace telvolia.Views.Contents
             try
             {
                 var resp = await LogSrv.GetActionLogAsync(memberActionType, logLevel, searchContent, searchUserName, pageIndex, PageSize);
-                var rsp = resp?.Datas ?? new List<MemberActionLogInfo>();
+                var logs = resp?.Datas ?? new List<MemberActionLogInfo>();
                 var total = resp?.Total ?? 0;
 
-                ActionHistory.ItemsSource = rsp;
+                ActionHistory.ItemsSource = logs;
 
                 this.TextLogCount.Text = $"{total} 条记录";
 
@@ -161,7 +161,7 @@ namespace telvolia.Views.Contents
                 {
                     // A tag of -1 means "all". Any other tag that parses is cast straight to the
                     // enum, and a missing or non-numeric tag also falls back to All.
-                    if (val == -1) // 全部
+                    if (val == (int)MemberActionType.All) // 全部
                         return MemberActionType.All;
 
                     return (MemberActionType)(int)val;
@@ -236,7 +236,7 @@ namespace telvolia.Views.Contents
 
             // 吃掉事件，避免回车继续冒泡. This happens before the guard check, so Enter is consumed even when
             // the page is not changed.
-            e.Handled = true; // 吃掉事件，避免回车继续冒泡
+            e.Handled = true;
 
             if (_updatingPageUi) return;
 
@@ -301,7 +301,7 @@ namespace telvolia.Views.Contents
                 string tagValue = item.Tag.ToString();
                 if (long.TryParse(tagValue, out long val))
                 {
-                    if (val == -1) // 全部
+                    if (val == (int)LogLevel.All) // 全部
                         return LogLevel.All;
                     return (LogLevel)(int)val;
                 }

@@ -60,7 +60,7 @@ namespace telvolia.Views.Contents
 
             LoadCurrentMonth();
 
-            if (!_logLoaded && !_logLoaded)
+            if (!_logLoaded)
             {
                 // The flag is set before the await so the selection handlers, which check it,
                 // start reacting from this point on.
@@ -68,7 +68,7 @@ namespace telvolia.Views.Contents
                 await SearchAttendanceLogAsync();
             }
 
-            if (!_reportLoaded && !_reportLoaded)
+            if (!_reportLoaded)
             {
                 _reportLoaded = true;
                 await SearchAttendanceReportAsync();
@@ -168,16 +168,16 @@ namespace telvolia.Views.Contents
                 // trailing days from neighbouring months.
                 for (int i = 0; i < 42; i++)
                 {
-                    var d = startDate.AddDays(i);
+                    var cellDate = startDate.AddDays(i);
 
                     // 判断是否是当前月份
                     var dayItem = new DayModelItem
                     {
-                        Date = d,
-                        IsCurrentMonth = (d.Month == month),
+                        Date = cellDate,
+                        IsCurrentMonth = (cellDate.Month == month),
 
                         // 根据日期拿人员数据
-                        Employees = groupDict.TryGetValue(d.Date, out var list) ? list : new List<AttendanceDashboardEmployeeInfo>()
+                        Employees = groupDict.TryGetValue(cellDate.Date, out var list) ? list : new List<AttendanceDashboardEmployeeInfo>()
                     };
 
                     _daysList.Add(dayItem);
@@ -586,10 +586,10 @@ namespace telvolia.Views.Contents
 
                     foreach (var dbDay in user.Days)
                     {
-                        var dt_order = dbDay.WorkDate2;
+                        var workDate = dbDay.WorkDate2;
                         // This name must be built exactly as the column names above,
                         // "day(weekday)" such as "5(三)", or the value is not placed.
-                        string dbDayName = $"{dt_order.Day}({weekNames[(int)dt_order.DayOfWeek]})";
+                        string dbDayName = $"{workDate.Day}({weekNames[(int)workDate.DayOfWeek]})";
 
                         long? workMs = null;
                         switch (mode)

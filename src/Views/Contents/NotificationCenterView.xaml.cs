@@ -67,12 +67,12 @@ namespace telvolia.Views.Contents
             try
             {
                 // 1. 调用接口：页码=_pageIndex，条数=10
-                var r = await NotificationSrv.GetNotificationListAsync(_notifyType, pageIndex, PageSize);
+                var resp = await NotificationSrv.GetNotificationListAsync(_notifyType, pageIndex, PageSize);
                 if (loadNo != _notifyLoadNo) return;
-                var list = r?.Datas ?? new List<NotificationInfo>();
+                var list = resp?.Datas ?? new List<NotificationInfo>();
 
                 // 2. 顶部数量角标：total/行数
-                int total = r?.Total ?? 0;
+                int total = resp?.Total ?? 0;
                 AllNotifyCount.Text = total.ToString();
                 // This counts only the rows on the current page, not a server total, so it can
                 // read lower than the real number of order notices.
@@ -229,8 +229,8 @@ namespace telvolia.Views.Contents
         private async void NotifyItem_Click(object sender, MouseButtonEventArgs e)
         {
             // 获取当前行绑定的对象
-            if (sender is not FrameworkElement fe || fe.DataContext is not NotificationInfo n) return;
-            this._notify = n;
+            if (sender is not FrameworkElement fe || fe.DataContext is not NotificationInfo item) return;
+            this._notify = item;
 
             // 未读：调用标记已读
             if (!_notify.IsRead)
@@ -240,9 +240,9 @@ namespace telvolia.Views.Contents
                     // The notice is marked read locally only after the server call succeeds; on
                     // failure the dot stays and the details still open.
                     await NotificationSrv.NotificatonReadAsync(_notify.NotificationNo);
-                    n.IsRead = true;
+                    item.IsRead = true;
 
-                    var view = System.Windows.Data.CollectionViewSource
+                    var view = CollectionViewSource
                         .GetDefaultView(ItemsNotify.ItemsSource);
                     // The red dot is driven by a DataTrigger on IsRead, and a refresh is needed so
                     // the row template shows the new state.

@@ -64,7 +64,7 @@ namespace telvolia.Views.Contents
 
             // Together with the unsubscribe above, this keeps the first search to a single run
             // even if the control is loaded again after being removed and re-added.
-            if (!_logLoaded && !_logLoaded)
+            if (!_logLoaded)
             {
                 _logLoaded = true;
                 await SearchAttendanceLogAsync();
@@ -140,14 +140,14 @@ namespace telvolia.Views.Contents
                 // earlier, and trailing cells spill into the next month.
                 for (int i = 0; i < 42; i++)
                 {
-                    var currentDate = startDate.AddDays(i);
-                    DayModelItem dmi = new DayModelItem()
+                    var cellDate = startDate.AddDays(i);
+                    DayModelItem dayItem = new DayModelItem()
                     {
-                        Date = currentDate,
-                        IsCurrentMonth = currentDate.Month == month,
-                        DailyInfo = resp.Datas.Where(x => x.WorkDate2 == currentDate.Date).FirstOrDefault()
+                        Date = cellDate,
+                        IsCurrentMonth = cellDate.Month == month,
+                        DailyInfo = resp.Datas.Where(x => x.WorkDate2 == cellDate.Date).FirstOrDefault()
                     };
-                    _daysList.Add(dmi);
+                    _daysList.Add(dayItem);
                 }
 
                 CalendarItems.ItemsSource = _daysList;
@@ -219,12 +219,12 @@ namespace telvolia.Views.Contents
 
         private async void BtnActionWorkStart_Click(object sender, RoutedEventArgs e)
         {
-            await HandleAttendanceAsync(1, "打卡上班");
+            await HandleAttendanceAsync((int)AttendanceAction.WorkStart, "打卡上班");
         }
 
         private async void BtnActionWorkEnd_Click(object sender, RoutedEventArgs e)
         {
-            await HandleAttendanceAsync(2, "打卡下班");
+            await HandleAttendanceAsync((int)AttendanceAction.WorkEnd, "打卡下班");
         }
 
         private async void BtnActionBreak_Click(object sender, RoutedEventArgs e)
@@ -234,13 +234,13 @@ namespace telvolia.Views.Contents
             // so it is cleared whether the call succeeded or failed.
             if (String.IsNullOrEmpty(TxtActionRemark.Text))
                 return;
-            await HandleAttendanceAsync(3, "休息离开");
+            await HandleAttendanceAsync((int)AttendanceAction.Break, "休息离开");
             TxtActionRemark.Text = "";
         }
 
         private async void BtnActionBackToWork_Click(object sender, RoutedEventArgs e)
         {
-            await HandleAttendanceAsync(4, "回到工作");
+            await HandleAttendanceAsync((int)AttendanceAction.BackToWork, "回到工作");
         }
 
         private void HandleAttendanceActionBtn(AttendanceAction nowAction)
@@ -313,7 +313,7 @@ namespace telvolia.Views.Contents
             // 组装出合格的筛选条件请求对象
             var req = new AttendanceLogReq()
             {
-                Action = -1, // 框里面已经没有筛选类型了
+                Action = (int)AttendanceAction.All, // 框里面已经没有筛选类型了
                 Username = "", // 员工不需要输入姓名来搜索
                 StartTime = startTime,
                 EndTime = endTime,
