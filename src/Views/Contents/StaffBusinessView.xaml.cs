@@ -189,7 +189,7 @@ namespace telvolia.Views.Contents
             {
                 DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DialogHelper.Error("系统异常");
             }
@@ -278,7 +278,7 @@ namespace telvolia.Views.Contents
             {
                 DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DialogHelper.Error("系统异常");
             }
@@ -353,7 +353,7 @@ namespace telvolia.Views.Contents
             {
                 DialogHelper.Warning(ErrorHandling.ApiMessage(ex.StatusCode));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DialogHelper.Error("系统异常");
             }

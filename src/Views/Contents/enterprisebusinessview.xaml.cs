@@ -66,7 +66,7 @@ namespace telvolia.Views.Contents
             if (CustomerEvent == null)
                 return;
 
-            // 这里是你“预估页面下边高度”：分页+按钮+留白
+            // 预估的页面下边高度：分页+按钮+留白
             const double bottomReserved = 324;
 
             // 给一个最小高度兜底
@@ -158,8 +158,8 @@ namespace telvolia.Views.Contents
                 string name = string.IsNullOrEmpty(TxtCustomerEventName.Text) ? "" : TxtCustomerEventName.Text.Trim();
                 string phone = string.IsNullOrEmpty(TxtCustomerEventPhone.Text) ? "" : TxtCustomerEventPhone.Text.Trim();
                 string title = string.IsNullOrEmpty(TxtCustomerEventTitle.Text) ? "" : TxtCustomerEventTitle.Text.Trim();
-                string cysd = "";
-                string cyed = "";
+                string completeStartDate = "";
+                string completeEndDate = "";
 
                 // 开始小于结束才可选
                 if (ChkCustomerEventUseCompleteTime.IsChecked == true)
@@ -175,8 +175,8 @@ namespace telvolia.Views.Contents
 
                     if (start > end) return;
 
-                    cysd = start.ToString("yyyy-MM-dd");
-                    cyed = end.ToString("yyyy-MM-dd");
+                    completeStartDate = start.ToString("yyyy-MM-dd");
+                    completeEndDate = end.ToString("yyyy-MM-dd");
                 }
 
                 // The page number is read before the await. The clamp below is applied to this
@@ -190,8 +190,8 @@ namespace telvolia.Views.Contents
                     Phone = phone,
                     Title = title,
                     Status = int.Parse(CmbCustomerEventStatus.SelectedValue.ToString()),
-                    CompleteStartDate = cysd,
-                    CompleteEndDate = cyed,
+                    CompleteStartDate = completeStartDate,
+                    CompleteEndDate = completeEndDate,
                     PageIndex = pageIndex,
                     PageSize = PageSize
                 });
@@ -381,8 +381,8 @@ namespace telvolia.Views.Contents
                 string name = string.IsNullOrEmpty(TxtCustomerEventName.Text) ? "" : TxtCustomerEventName.Text.Trim();
                 string phone = string.IsNullOrEmpty(TxtCustomerEventPhone.Text) ? "" : TxtCustomerEventPhone.Text.Trim();
                 string title = string.IsNullOrEmpty(TxtCustomerEventTitle.Text) ? "" : TxtCustomerEventTitle.Text.Trim();
-                string cysd = "";
-                string cyed = "";
+                string completeStartDate = "";
+                string completeEndDate = "";
                 // 开始小于结束才可选
                 if (ChkCustomerEventUseCompleteTime.IsChecked == true)
                 {
@@ -398,8 +398,8 @@ namespace telvolia.Views.Contents
 
                     if (start > end) return;
 
-                    cysd = start.ToString("yyyy-MM-dd");
-                    cyed = end.ToString("yyyy-MM-dd");
+                    completeStartDate = start.ToString("yyyy-MM-dd");
+                    completeEndDate = end.ToString("yyyy-MM-dd");
                 }
                 var dialog = new SaveFileDialog
                 {
@@ -416,8 +416,8 @@ namespace telvolia.Views.Contents
                     Phone = phone,
                     Title = title,
                     Status = int.Parse(CmbCustomerEventStatus.SelectedValue.ToString()),
-                    CompleteStartDate = cysd,
-                    CompleteEndDate = cyed
+                    CompleteStartDate = completeStartDate,
+                    CompleteEndDate = completeEndDate
                 });
                 // The file is written only after the service returns, so cancelling the dialog or
                 // a failed request leaves nothing on disk.
