@@ -13,7 +13,7 @@ public partial class Account
     public string Name { get; set; } = string.Empty;
     public string Email { get; set; } = string.Empty;
     public int AccountType { get; set; } = 1;
-    public int AccountRole { get; set; } = 1;
+    public int AccountRole { get; set; } = (int)UserRole.UserRole_Basic;
     /// <summary>1 enabled, 0 disabled: a disabled account cannot sign in.</summary>
     public int Status { get; set; } = 1;
     /// <summary>The main account a staff member belongs to; null for a main account.</summary>
@@ -103,11 +103,11 @@ public partial class StubState
 
     public StubState()
     {
-        var basic = AddAccount("basic", "basic123", 1, 1);
-        var enterprise = AddAccount("enterprise", "enterprise123", 1, 2);
+        AddAccount("basic", "basic123", 1, (int)UserRole.UserRole_Basic);
+        var enterprise = AddAccount("enterprise", "enterprise123", 1, (int)UserRole.UserRole_Operator);
         enterprise.AttendanceEnabled = enterprise.MonitorEnabled = enterprise.BusinessEnabled = enterprise.DomainEnabled = enterprise.BannerEnabled = true;
-        var flagship = AddAccount("flagship", "flagship123", 1, 3);
-        var staff = AddAccount("staff", "staff123", 2, 4);
+        AddAccount("flagship", "flagship123", 1, (int)UserRole.UserRole_Flagship);
+        var staff = AddAccount("staff", "staff123", 2, (int)UserRole.UserRole_Staff);
         staff.Enterprise = enterprise;
         staff.Name = "员工一";
         staff.AttendanceEnabled = staff.BusinessEnabled = staff.DomainEnabled = true;

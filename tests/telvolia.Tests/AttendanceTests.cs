@@ -16,19 +16,19 @@ namespace telvolia.Tests
         [Fact]
         public async Task ADayOfPunchesGivesTheDailyAndReportTimesAndOutOfOrderIsRefused()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var staff = Stub.NewStaff(enterprise);
             await Stub.LoginAsync(staff.Username, "pass123");
 
             Assert.Equal(AttendanceAction.WorkEnd, (await AttendanceSrv.GetAttendanceDailyAsync(202601)).ActionEnum);
-            var early = await Assert.ThrowsAsync<ApiException>(() => AttendanceSrv.AttendanceActionAsync(3, "外出"));
+            var early = await Assert.ThrowsAsync<ApiException>(() => AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.Break, "外出"));
             Assert.Equal(409, early.StatusCode);
-            await AttendanceSrv.AttendanceActionAsync(1, "");
-            await AttendanceSrv.AttendanceActionAsync(3, "午饭");
-            var endOnBreak = await Assert.ThrowsAsync<ApiException>(() => AttendanceSrv.AttendanceActionAsync(2, ""));
+            await AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.WorkStart, "");
+            await AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.Break, "午饭");
+            var endOnBreak = await Assert.ThrowsAsync<ApiException>(() => AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.WorkEnd, ""));
             Assert.Equal(409, endOnBreak.StatusCode);
-            await AttendanceSrv.AttendanceActionAsync(4, "");
-            await AttendanceSrv.AttendanceActionAsync(2, "");
+            await AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.BackToWork, "");
+            await AttendanceSrv.AttendanceActionAsync((int)AttendanceAction.WorkEnd, "");
 
             // Move the day to the 10th of last month: 09:00, 12:00, 12:30, 18:00 local time.
             var day = DateTime.Today.AddMonths(-1);

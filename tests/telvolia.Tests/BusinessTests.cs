@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Services;
 using telvolia.Services.Models;
 using Xunit;
@@ -17,7 +18,7 @@ namespace telvolia.Tests
         /// <summary>A new enterprise with the business feature on, and one staff member of it; the enterprise is signed in.</summary>
         private static async Task<(Account Enterprise, Account Staff)> NewEnterpriseAsync()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var staff = Stub.NewStaff(enterprise);
             lock (Stub.State)
                 enterprise.BusinessEnabled = staff.BusinessEnabled = true;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Services;
 using telvolia.Services.Models;
 using Xunit;
@@ -14,7 +15,7 @@ namespace telvolia.Tests
     {
         private static async Task<Account> NewEnterpriseAsync()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             lock (Stub.State)
                 enterprise.DomainEnabled = enterprise.BannerEnabled = true;
             return enterprise;

@@ -29,7 +29,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task EnterpriseSeesItsStaffByUserNameAndStaffSeesOnlyItself()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var staff = Stub.NewStaff(enterprise);
             await Stub.LoginAsync(staff.Username, "pass123");
             var own = await LogSrv.GetActionLogAsync(MemberActionType.All, LogLevel.All, "", enterprise.Username, 1, 10);

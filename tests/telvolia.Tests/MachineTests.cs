@@ -31,7 +31,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task CommandsMoveTheStatusAndABatchRunsOnAllOrNone()
         {
-            var account = await Stub.NewAccountAsync(2);
+            var account = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var first = Stub.AddMachine(account, "一号", 10);
             var second = Stub.AddMachine(account, "二号", 10);
 
@@ -92,7 +92,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task AnAssignedMachineAppearsInTheStaffList()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var staff = Stub.NewStaff(enterprise);
             var machine = Stub.AddMachine(enterprise, "客服机", 10);
             Stub.AddMachine(enterprise, "财务机", 10);

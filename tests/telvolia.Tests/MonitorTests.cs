@@ -1,6 +1,7 @@
 using ApiServer;
 using System.Linq;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Properties;
 using telvolia.Services;
 using telvolia.Services.Models;
@@ -13,7 +14,7 @@ namespace telvolia.Tests
         /// <summary>A fresh paid-up enterprise with one group on the first node and one HTTP task in it.</summary>
         private static async Task<MonitorTaskInfo> NewTaskAsync()
         {
-            await Stub.NewAccountAsync(2);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             await Stub.PayAsync(100);
             var node = (await MonitorSrv.MonitorNodeMenuAsync()).Datas[0];
             await MonitorSrv.MonitorGroupAddAsync("网站", node.NodeId, null);
@@ -28,7 +29,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task GroupIsRefusedAtZeroBalanceAndAddedOnceADepositIsPaid()
         {
-            await Stub.NewAccountAsync(2);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var node = (await MonitorSrv.MonitorNodeMenuAsync()).Datas[0];
             var ex = await Assert.ThrowsAsync<ApiException>(() => MonitorSrv.MonitorGroupAddAsync("网站", node.NodeId, null));
             Assert.Equal(402, ex.StatusCode);
@@ -88,7 +89,7 @@ namespace telvolia.Tests
             Assert.Equal((1, 0), (connection.CheckCount, connection.SuccessCount));
 
             // Another enterprise cannot read it.
-            await Stub.NewAccountAsync(2);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var ex = await Assert.ThrowsAsync<ApiException>(() => MonitorSrv.MonitorLogDetailAsync(log.LogSn));
             Assert.Equal(404, ex.StatusCode);
 

@@ -107,10 +107,10 @@ namespace telvolia.Tests
         [Fact]
         public async Task StaffRulesAreTheEnterprisesAndLockItsStaff()
         {
-            await Stub.NewAccountAsync(1);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Basic);
             Assert.Equal(403, (await Assert.ThrowsAsync<ApiException>(() => SecuritySrv.GetLoginLockEmployeeAsync())).StatusCode);
 
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var staff = Stub.NewStaff(enterprise);
             await SecuritySrv.SaveLoginLockEmployeeAsync(new SecurityLoginLockEmployeeUpdateReq { IsEnabled = true, FailCount = 1, UnlockMode = 2, LockHours = 1, Pin = "2468" });
 

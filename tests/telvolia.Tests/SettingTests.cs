@@ -17,7 +17,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task TagsAreAddedEditedAndDeleted()
         {
-            await Stub.NewAccountAsync(1);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Basic);
             await TagSrv.TagAdd("办公", "Blue");
             var tag = Assert.Single((await TagSrv.GetTagListAsync()).Datas);
             Assert.Equal("办公", tag.TagName);
@@ -37,7 +37,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task EmployeeSignsInWithTheFlagsSetHereAndNotOnceDisabled()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var no = await CreateEmployeeAsync("pw1");
             await EmployeeSrv.EmployeeAttendanceUpdateAsync(no, true);
             await EmployeeSrv.EmployeeDomainUpdateAsync(no, true);
@@ -46,7 +46,7 @@ namespace telvolia.Tests
 
             await Assert.ThrowsAsync<ApiException>(() => Stub.LoginAsync(username, "pw1"));
             await Stub.LoginAsync(username, "pw2");
-            Assert.Equal((4, 2), (Settings.Default.AccountRole, Settings.Default.AccountType));
+            Assert.Equal(((int)UserRole.UserRole_Staff, 2), (Settings.Default.AccountRole, Settings.Default.AccountType));
             Assert.True(Settings.Default.AttendanceEnabled);
             Assert.False(Settings.Default.BusinessEnabled);
             Assert.True(Settings.Default.DomainEnabled);
@@ -63,7 +63,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task BatchStatusChangesEveryEmployeeOrNone()
         {
-            await Stub.NewAccountAsync(2);
+            await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var first = await CreateEmployeeAsync("pw", "a");
             var second = await CreateEmployeeAsync("pw", "b");
 
@@ -79,7 +79,7 @@ namespace telvolia.Tests
         [Fact]
         public async Task MachinesAndTagsOfEmployeesAreReplaced()
         {
-            var enterprise = await Stub.NewAccountAsync(2);
+            var enterprise = await Stub.NewAccountAsync((int)UserRole.UserRole_Operator);
             var first = await CreateEmployeeAsync("pw", "a");
             var second = await CreateEmployeeAsync("pw", "b");
             var m1 = Stub.AddMachine(enterprise, "m1", 30);

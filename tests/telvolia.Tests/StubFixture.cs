@@ -43,7 +43,7 @@ namespace telvolia.Tests
         }
 
         /// <summary>A new main account of the given role, signed in, with balance 0.</summary>
-        public static async Task<Account> NewAccountAsync(int role = 1)
+        public static async Task<Account> NewAccountAsync(int role = (int)UserRole.UserRole_Basic)
         {
             var name = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
             Account account;
@@ -58,7 +58,7 @@ namespace telvolia.Tests
         {
             lock (State)
             {
-                var staff = State.AddAccount(enterprise.Username + "s" + Guid.NewGuid().ToString("N").Substring(0, 4), "pass123", 2, 4);
+                var staff = State.AddAccount(enterprise.Username + "s" + Guid.NewGuid().ToString("N").Substring(0, 4), "pass123", 2, (int)UserRole.UserRole_Staff);
                 staff.Enterprise = enterprise;
                 return staff;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using telvolia.Constants;
 using telvolia.Helper;
 using telvolia.Properties;
 using telvolia.Services;
@@ -18,7 +19,7 @@ namespace telvolia.Tests
 
             Assert.False(string.IsNullOrEmpty(Settings.Default.SessionKey));
             Assert.Equal("enterprise", Settings.Default.Username);
-            Assert.Equal(2, Settings.Default.AccountRole);
+            Assert.Equal((int)UserRole.UserRole_Operator, Settings.Default.AccountRole);
             Assert.Equal(1, Settings.Default.AccountType);
             Assert.True(Settings.Default.AttendanceEnabled);
             Assert.True(Settings.Default.MonitorEnabled);
@@ -39,7 +40,7 @@ namespace telvolia.Tests
             var name = "reg" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await UserSrv.RegisterAsync(name, "secret1", name + "@example.com");
             Assert.Equal(name, Settings.Default.Username);
-            Assert.Equal(1, Settings.Default.AccountRole);
+            Assert.Equal((int)UserRole.UserRole_Basic, Settings.Default.AccountRole);
 
             var ex = await Assert.ThrowsAsync<ApiException>(() => UserSrv.RegisterAsync(name, "other", ""));
             Assert.Equal(409, ex.StatusCode);
