@@ -1,3 +1,4 @@
+using telvolia.Constants;
 using telvolia.Helper;
 using telvolia.Services;
 using telvolia.Services.Models;
@@ -329,13 +330,13 @@ namespace telvolia.Views.Contents
 
         int GetSelectedAction()
         {
-            // Falls back to -1 ("all") when nothing is selected or the Tag is not a number.
+            // Falls back to All (-1) when nothing is selected or the Tag is not a number.
             if (CmbAction?.SelectedItem is ComboBoxItem item)
             {
                 if (int.TryParse(item.Tag?.ToString(), out var v))
                     return v;
             }
-            return -1;
+            return (int)AttendanceAction.All;
         }
 
         async void CmbAction_SelectionChanged(object sender, SelectionChangedEventArgs e)
